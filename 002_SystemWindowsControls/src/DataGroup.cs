@@ -8,8 +8,6 @@ namespace System.Windows.Controls
     using System.Windows.Controls.Data;
     using System.Windows.Controls.Primitives;
     using System.Windows.Data;
-    using System.Windows.Ria.Controls;
-    using System.Windows.Media.Animation;
 
     /// <summary>
     /// Represents a Silverlight control that supports add/delete/clear of DataGroups 

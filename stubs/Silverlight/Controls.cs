@@ -1,0 +1,428 @@
+// Stand-in for Silverlight's controls (System.Windows.Controls and .Primitives): templates applied
+// from Themes/generic.xaml, buttons with commands, text and check boxes, selectors, panels.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Markup;
+
+namespace System.Windows.Controls
+{
+    public class ControlTemplate : FrameworkTemplate
+    {
+        public Type TargetType { get; set; }
+    }
+
+    public class Control : FrameworkElement
+    {
+        public static readonly DependencyProperty TemplateProperty = DependencyProperty.Register("Template", typeof(ControlTemplate), typeof(Control), new PropertyMetadata(null));
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true, OnIsEnabledChanged));
+        private Dictionary<string, object> templateNames;
+        private FrameworkElement templateRoot;
+
+        public ControlTemplate Template
+        {
+            get { return (ControlTemplate)GetValue(TemplateProperty); }
+            set { SetValue(TemplateProperty, value); }
+        }
+
+        public bool IsEnabled
+        {
+            get { return (bool)GetValue(IsEnabledProperty); }
+            set { SetValue(IsEnabledProperty, value); }
+        }
+
+        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
+
+        protected object DefaultStyleKey { get; set; }
+
+        /// <summary>
+        /// Builds the template (the control's own, else the one of the Style for DefaultStyleKey in
+        /// Themes/generic.xaml of that type's assembly) and calls OnApplyTemplate. False when
+        /// there is no template or it was already applied.
+        /// </summary>
+        public bool ApplyTemplate()
+        {
+            if (templateRoot != null)
+            {
+                return false;
+            }
+            if (Template == null && DefaultStyleKey is Type key)
+            {
+                Style style = XamlReader.GenericResources(key.Assembly).Values.OfType<Style>().FirstOrDefault(s => s.TargetType == key);
+                foreach (Setter setter in style?.Setters ?? new List<Setter>())
+                {
+                    if (!HasLocalValue(setter.Property))
+                    {
+                        SetValue(setter.Property, setter.Value);
+                    }
+                }
+            }
+            if (Template == null)
+            {
+                return false;
+            }
+            templateNames = new Dictionary<string, object>();
+            templateRoot = Template.Build(templateNames, this);
+            templateRoot?.SetParent(this);
+            OnApplyTemplate();
+            return true;
+        }
+
+        public virtual void OnApplyTemplate()
+        {
+        }
+
+        protected DependencyObject GetTemplateChild(string childName)
+        {
+            return templateNames != null && templateNames.TryGetValue(childName, out object child) ? child as DependencyObject : null;
+        }
+
+        internal override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return templateRoot == null ? Enumerable.Empty<FrameworkElement>() : new[] { templateRoot }; }
+        }
+
+        private static void OnIsEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((Control)d).IsEnabledChanged?.Invoke(d, e);
+        }
+    }
+
+    public delegate void DependencyPropertyChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e);
+
+    [ContentProperty("Content")]
+    public class ContentControl : Control
+    {
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(OnContentChanged));
+
+        public object Content
+        {
+            get { return GetValue(ContentProperty); }
+            set { SetValue(ContentProperty, value); }
+        }
+
+        internal override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return base.LogicalChildren.Concat(Content is FrameworkElement element ? new[] { element } : Enumerable.Empty<FrameworkElement>()); }
+        }
+
+        private static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            (e.NewValue as FrameworkElement)?.SetParent(d);
+        }
+    }
+
+    public class Button : ButtonBase
+    {
+    }
+
+    public class CheckBox : ToggleButton
+    {
+    }
+
+    public class TextChangedEventArgs : RoutedEventArgs
+    {
+    }
+
+    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
+
+    /// <summary>Text typed into the box is its Text; a TwoWay binding pushes it to the source.</summary>
+    public class TextBox : Control
+    {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBox), new PropertyMetadata(string.Empty, OnTextChanged));
+
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+
+        public event TextChangedEventHandler TextChanged;
+
+        private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((TextBox)d).TextChanged?.Invoke(d, new TextChangedEventArgs { OriginalSource = d });
+        }
+    }
+
+    public class TextBlock : FrameworkElement
+    {
+        public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBlock), new PropertyMetadata(string.Empty));
+
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
+    }
+
+    /// <summary>A list of child elements whose parent is set as they are added.</summary>
+    public class UIElementCollection : Collection<UIElement>
+    {
+        private readonly FrameworkElement owner;
+
+        internal UIElementCollection(FrameworkElement owner)
+        {
+            this.owner = owner;
+        }
+
+        protected override void InsertItem(int index, UIElement item)
+        {
+            base.InsertItem(index, item);
+            (item as FrameworkElement)?.SetParent(owner);
+        }
+    }
+
+    [ContentProperty("Children")]
+    public class Panel : FrameworkElement
+    {
+        public Panel()
+        {
+            Children = new UIElementCollection(this);
+        }
+
+        public UIElementCollection Children { get; }
+
+        internal override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return Children.OfType<FrameworkElement>(); }
+        }
+    }
+
+    public class StackPanel : Panel
+    {
+    }
+
+    public class Grid : Panel
+    {
+    }
+
+    [ContentProperty("Child")]
+    public class Border : FrameworkElement
+    {
+        private UIElement child;
+
+        public UIElement Child
+        {
+            get { return child; }
+            set
+            {
+                child = value;
+                (value as FrameworkElement)?.SetParent(this);
+            }
+        }
+
+        internal override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return child is FrameworkElement element ? new[] { element } : Enumerable.Empty<FrameworkElement>(); }
+        }
+    }
+
+    public class SelectionChangedEventArgs : RoutedEventArgs
+    {
+        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
+        {
+            RemovedItems = removedItems;
+            AddedItems = addedItems;
+        }
+
+        public IList RemovedItems { get; }
+        public IList AddedItems { get; }
+    }
+
+    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+
+    [ContentProperty("Items")]
+    public class ItemsControl : Control
+    {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(OnItemsSourceChanged));
+
+        public IEnumerable ItemsSource
+        {
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public List<object> Items { get; } = new List<object>();
+
+        /// <summary>The items shown: the ItemsSource's, else Items.</summary>
+        internal IList<object> ShownItems
+        {
+            get { return ItemsSource == null ? Items : ItemsSource.Cast<object>().ToList(); }
+        }
+
+        internal virtual void OnItemsChanged()
+        {
+        }
+
+        private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (ItemsControl)d;
+            if (e.OldValue is INotifyCollectionChanged oldSource)
+            {
+                oldSource.CollectionChanged -= control.OnSourceCollectionChanged;
+            }
+            if (e.NewValue is INotifyCollectionChanged newSource)
+            {
+                newSource.CollectionChanged += control.OnSourceCollectionChanged;
+            }
+            control.OnItemsChanged();
+        }
+
+        private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            OnItemsChanged();
+        }
+    }
+
+    public class ComboBox : Selector
+    {
+    }
+
+    public static class ToolTipService
+    {
+        public static readonly DependencyProperty ToolTipProperty = DependencyProperty.RegisterAttached("ToolTip", typeof(object), typeof(ToolTipService), new PropertyMetadata(null));
+
+        public static object GetToolTip(DependencyObject element)
+        {
+            return element.GetValue(ToolTipProperty);
+        }
+
+        public static void SetToolTip(DependencyObject element, object value)
+        {
+            element.SetValue(ToolTipProperty, value);
+        }
+    }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+    /// <summary>
+    /// A click raises Click and runs Command when it can execute; the button is enabled while
+    /// its Command can execute.
+    /// </summary>
+    public class ButtonBase : ContentControl
+    {
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(ButtonBase), new PropertyMetadata(OnCommandChanged));
+        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonBase), new PropertyMetadata(null));
+
+        public ICommand Command
+        {
+            get { return (ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+
+        public object CommandParameter
+        {
+            get { return GetValue(CommandParameterProperty); }
+            set { SetValue(CommandParameterProperty, value); }
+        }
+
+        public event RoutedEventHandler Click;
+
+        /// <summary>What a person's press does: nothing on a disabled button.</summary>
+        public void PerformClick()
+        {
+            if (!IsEnabled)
+            {
+                return;
+            }
+            Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
+            if (Command != null && Command.CanExecute(CommandParameter))
+            {
+                Command.Execute(CommandParameter);
+            }
+        }
+
+        private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (ButtonBase)d;
+            if (e.OldValue is ICommand oldCommand)
+            {
+                oldCommand.CanExecuteChanged -= button.OnCanExecuteChanged;
+            }
+            if (e.NewValue is ICommand newCommand)
+            {
+                newCommand.CanExecuteChanged += button.OnCanExecuteChanged;
+                button.IsEnabled = newCommand.CanExecute(button.CommandParameter);
+            }
+        }
+
+        private void OnCanExecuteChanged(object sender, EventArgs e)
+        {
+            IsEnabled = Command == null || Command.CanExecute(CommandParameter);
+        }
+    }
+
+    public class ToggleButton : ButtonBase
+    {
+        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleButton), new PropertyMetadata(false));
+
+        public bool? IsChecked
+        {
+            get { return (bool?)GetValue(IsCheckedProperty); }
+            set { SetValue(IsCheckedProperty, value); }
+        }
+    }
+
+    /// <summary>Setting SelectedItem or SelectedIndex raises SelectionChanged; a new list clears the selection.</summary>
+    public class Selector : ItemsControl
+    {
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Selector), new PropertyMetadata(OnSelectedItemChanged));
+        public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1, OnSelectedIndexChanged));
+
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        public int SelectedIndex
+        {
+            get { return (int)GetValue(SelectedIndexProperty); }
+            set { SetValue(SelectedIndexProperty, value); }
+        }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+
+        internal override void OnItemsChanged()
+        {
+            if (SelectedItem != null && !ShownItems.Contains(SelectedItem))
+            {
+                SelectedItem = null;
+            }
+            else
+            {
+                SelectedIndex = SelectedItem == null ? -1 : ShownItems.IndexOf(SelectedItem);
+            }
+        }
+
+        private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var selector = (Selector)d;
+            int index = e.NewValue == null ? -1 : selector.ShownItems.IndexOf(e.NewValue);
+            if (e.NewValue != null && index < 0)
+            {
+                selector.SelectedItem = e.OldValue;
+                return;
+            }
+            selector.SetValue(SelectedIndexProperty, index);
+            selector.SelectionChanged?.Invoke(selector, new SelectionChangedEventArgs(
+                e.OldValue == null ? new List<object>() : new List<object> { e.OldValue },
+                e.NewValue == null ? new List<object>() : new List<object> { e.NewValue }));
+        }
+
+        private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var selector = (Selector)d;
+            int index = (int)e.NewValue;
+            IList<object> items = selector.ShownItems;
+            selector.SelectedItem = index >= 0 && index < items.Count ? items[index] : null;
+        }
+    }
+}
