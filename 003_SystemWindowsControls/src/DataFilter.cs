@@ -9,10 +9,8 @@ using System.ServiceModel.DomainServices.Client;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Data;
-using System.Windows.Controls.DomainServices;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Threading;
 
 namespace System.Windows.Controls
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Windows.Controls.Data;
 using System.Windows.Input;

@@ -9,10 +9,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
 using System.ServiceModel.DomainServices.Client;
-using System.Windows.Media.Animation;
 
 using System.Windows.Controls.Data;
 

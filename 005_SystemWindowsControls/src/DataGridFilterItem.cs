@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using System.Linq;
 using System.Collections.Generic;
-using System.Windows.Controls.DomainServices;
 
 namespace System.Windows.Controls
 {

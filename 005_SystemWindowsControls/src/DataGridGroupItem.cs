@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Linq;
-using System.Windows.Controls.DomainServices;
 using System.Collections.Generic;
 
 namespace System.Windows.Controls

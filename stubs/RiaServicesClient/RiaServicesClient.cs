@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("RiaServices")]
@@ -18,6 +19,16 @@ namespace System.ServiceModel.DomainServices.Client
     /// <summary>Base of a host's context; its query methods (for example GetCustomersQuery) return EntityQuery&lt;T&gt;.</summary>
     public abstract class DomainContext
     {
+        /// <summary>Runs the query method named queryName (or queryName + "Query") and gives its entities.</summary>
+        internal IEnumerable<Entity> Query(string queryName)
+        {
+            MethodInfo method = GetType().GetMethod(queryName, Type.EmptyTypes) ?? GetType().GetMethod(queryName + "Query", Type.EmptyTypes);
+            if (method == null)
+            {
+                throw new InvalidOperationException(string.Format("The DomainContext has no query method '{0}'.", queryName));
+            }
+            return ((EntityQuery)method.Invoke(this, null)).Execute();
+        }
     }
 
     public abstract class EntityQuery

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.ServiceModel.DomainServices.Client;
 using System.Windows.Data;
@@ -145,13 +144,7 @@ namespace System.Windows.Controls
         /// <summary>Runs the DomainContext's method named QueryName (or QueryName + "Query") and keeps its entities.</summary>
         public void Load()
         {
-            Type type = DomainContext.GetType();
-            MethodInfo method = type.GetMethod(QueryName, Type.EmptyTypes) ?? type.GetMethod(QueryName + "Query", Type.EmptyTypes);
-            if (method == null)
-            {
-                throw new InvalidOperationException(string.Format("The DomainContext has no query method '{0}'.", QueryName));
-            }
-            DataView = new DomainDataSourceView(((EntityQuery)method.Invoke(DomainContext, null)).Execute());
+            DataView = new DomainDataSourceView(DomainContext.Query(QueryName));
         }
     }
 }

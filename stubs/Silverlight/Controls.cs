@@ -250,6 +250,8 @@ namespace System.Windows.Controls
 
         public List<object> Items { get; } = new List<object>();
 
+        public string DisplayMemberPath { get; set; }
+
         /// <summary>The items shown: the ItemsSource's, else Items.</summary>
         internal IList<object> ShownItems
         {

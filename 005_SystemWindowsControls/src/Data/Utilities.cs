@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Controls.Primitives;
-using System.Windows.Controls.DomainServices;
 
 namespace System.Windows.Controls.Data
 {
