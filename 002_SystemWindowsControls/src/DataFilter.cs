@@ -74,7 +74,7 @@ namespace System.Windows.Controls
         /// Working copy of the DomainDataSource's filters that the grid edits. It is replaced on
         /// DomainDataSource change and on Cancel, and copied out on Apply.
         /// </summary>
-        private FilterDescriptorCollection FilterDescriptors { get; set; }
+        public FilterDescriptorCollection FilterDescriptors { get; set; }
 
         #endregion class fields
 
@@ -1195,6 +1195,7 @@ namespace System.Windows.Controls
 
             // NOTE: Sets a "copy" of the original FilterDescriptors
             FilterDescriptors = Utilities.GetCopyFilterDescriptors(DomainDataSource.FilterDescriptors);
+            dgFilter.ItemsSource = FilterDescriptors;
 
             // Enable Control
             DomainDataSource.IsEnabled = true;

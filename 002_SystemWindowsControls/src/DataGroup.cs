@@ -182,7 +182,7 @@ namespace System.Windows.Controls
         /// <summary>
         /// The target GroupDescriptorCollection
         /// </summary>
-        private GroupDescriptorCollection GroupDescriptors { get; set; }
+        public GroupDescriptorCollection GroupDescriptors { get; set; }
 
         /// <summary>
         /// Gets the list of property path names available for grouping

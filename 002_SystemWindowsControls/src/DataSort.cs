@@ -57,7 +57,7 @@ namespace System.Windows.Controls
         // Sort Variables
         private System.Collections.Generic.IList<string> _ListOfPropertyPathNames;
         private System.Collections.Generic.IList<string> _ListOfSortDirectionNames;
-        private System.Windows.Data.SortDescriptorCollection SortDescriptors;
+        public System.Windows.Data.SortDescriptorCollection SortDescriptors { get; set; }
 
         #endregion
 
@@ -502,9 +502,7 @@ namespace System.Windows.Controls
 
             if (dgSort != null)
             {
-                // Binds to SortDescriptors by name, but that member is a private field rather than
-                // a property, so this path may not resolve; AddSortItem assigns ItemsSource
-                // directly.
+                // Binds to SortDescriptors by name; AddSortItem also assigns ItemsSource directly.
                 dgSort.SetBinding(DataGrid.ItemsSourceProperty, new Binding() { Source = this, Path = new PropertyPath("SortDescriptors"), Mode = BindingMode.TwoWay });
                 dgSort.PreparingCellForEdit += new EventHandler<DataGridPreparingCellForEditEventArgs>(OnDataGridSortPreparingCellForEdit);
             }
@@ -535,10 +533,7 @@ namespace System.Windows.Controls
                             // re-adding it afterwards means each editor holds it once.
                             cb.SelectionChanged -= new SelectionChangedEventHandler(OnSortPropertyPathComboBoxSelectionChanged);
 
-                            // The backing field is read, not the property, so the list is null
-                            // unless ListOfPropertyPathNames was read earlier, for example by
-                            // AddSortItem.
-                            cb.ItemsSource = _ListOfPropertyPathNames;
+                            cb.ItemsSource = ListOfPropertyPathNames;
 
                             cb.SelectionChanged += new SelectionChangedEventHandler(OnSortPropertyPathComboBoxSelectionChanged);
                         }
@@ -554,10 +549,7 @@ namespace System.Windows.Controls
                         {
                             cb.SelectionChanged -= new SelectionChangedEventHandler(OnSortDirectionComboBoxSelectionChanged);
 
-                            // The backing field is read, not the property, so the list is null
-                            // unless ListOfSortDirectionNames was read earlier, for example by
-                            // AddSortItem.
-                            cb.ItemsSource = _ListOfSortDirectionNames;
+                            cb.ItemsSource = ListOfSortDirectionNames;
 
                             cb.SelectionChanged += new SelectionChangedEventHandler(OnSortDirectionComboBoxSelectionChanged);
                         }
