@@ -939,6 +939,7 @@ namespace System.Windows.Controls
             // DomainEntityFieldCollection.ToList(), so the two paths can build rows against
             // different field lists.
             Utilities.GetDDSFilterDescriptorsCopy(DomainDataSource, ListOfDomainEntityFields, dataGridFilterItems);
+            Utilities.DataGridRefreshItemsSource(dgFilter, dataGridFilterItems);
             DomainDataSource.IsEnabled = true;
         }
     }

@@ -941,6 +941,7 @@ namespace System.Windows.Controls
             // The working rows are rebuilt from the DomainDataSource's current descriptors, which
             // drops all unapplied edits.
             Utilities.GetDDSGroupDescriptorsCopy(this.DomainDataSource, ListOfDomainEntityFields, dataGridGroupItems);
+            Utilities.DataGridRefreshItemsSource(dgGroup, dataGridGroupItems);
             DomainDataSource.IsEnabled = true;
         }
         #endregion

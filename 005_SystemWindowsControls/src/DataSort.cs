@@ -1055,6 +1055,7 @@ namespace System.Windows.Controls
             // Discards unapplied edits by rebuilding the rows from the descriptors the data source
             // currently holds.
             Data.Utilities.GetDDSSortDescriptorsCopy(DomainDataSource, ListOfDomainEntityFields, dataGridSortItems);
+            Data.Utilities.DataGridRefreshItemsSource(dgSort, dataGridSortItems);
             DomainDataSource.IsEnabled = true;
         }
         #endregion

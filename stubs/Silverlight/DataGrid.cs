@@ -112,9 +112,13 @@ namespace System.Windows.Controls
             return true;
         }
 
-        /// <summary>Ends the edit in progress; the editing element has already written through its bindings.</summary>
+        /// <summary>Ends the edit in progress; the editing element has already written through its bindings. As in Silverlight, the cell's display element is then built anew.</summary>
         public bool CommitEdit()
         {
+            if (editingItem != null && cells.TryGetValue(editingItem, out var row))
+            {
+                row.Remove(editingColumn);
+            }
             editingItem = null;
             editingColumn = null;
             editingElement = null;

@@ -139,6 +139,9 @@ namespace System.Windows.Controls.Data
         // Меняет ItemsSource чтоб вызвать обновление отображения элементов в Datagrid'е на основе новой задаваемой коллекции 
         public static void DataGridRefreshItemsSource(this DataGrid dg, IEnumerable ItemsSource)
         {
+            if (dg == null)
+                return;
+
             // Setting null first forces the grid to rebind even when the same collection instance
             // is passed again.
             dg.ItemsSource = null;
