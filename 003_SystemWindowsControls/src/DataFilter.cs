@@ -1519,7 +1519,7 @@ namespace System.Windows.Controls
             // Apply is offered only when the grid items differ from the data source descriptors,
             // so it stays disabled right after an apply or cancel until the user edits something.
             if (DomainDataSource != null)
-                return !(Data.Utilities.DDSFilterDescriptorsEqual(DomainDataSource, dataGridFilterItems));
+                return !(Data.Utilities.DDSFilterDescriptorsEqual(DomainDataSource, dataGridFilterItems)) || DomainDataSource.FilterDescriptors.Count != dataGridFilterItems.Count;
             else
                 return false;
         }

@@ -327,12 +327,16 @@ namespace System.Windows.Controls.Primitives
 
         public event RoutedEventHandler Click;
 
-        /// <summary>What a person's press does: nothing on a disabled button.</summary>
+        /// <summary>What a person's press does: nothing on a disabled button; a toggle button flips IsChecked first.</summary>
         public void PerformClick()
         {
             if (!IsEnabled)
             {
                 return;
+            }
+            if (this is ToggleButton toggle)
+            {
+                toggle.IsChecked = toggle.IsChecked != true;
             }
             Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
             if (Command != null && Command.CanExecute(CommandParameter))
