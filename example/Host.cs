@@ -42,9 +42,23 @@ namespace SystemWindowsControls.Example
             return (T)grid.Columns[column].GetCellContent(item);
         }
 
-        public static void Pick(DataGrid grid, object item, int column, object choice)
+        /// <summary>The texts the cell's combo box offers: each item's DisplayMemberPath property, else the item.</summary>
+        public static List<string> Offered(DataGrid grid, object item, int column)
         {
-            Edit<ComboBox>(grid, item, column).SelectedItem = choice;
+            ComboBox box = Edit<ComboBox>(grid, item, column);
+            return box.ItemsSource.Cast<object>().Select(choice => Shown(box, choice)).ToList();
+        }
+
+        /// <summary>Begins editing the cell and picks the item its combo box shows as the text.</summary>
+        public static void Pick(DataGrid grid, object item, int column, string shown)
+        {
+            ComboBox box = Edit<ComboBox>(grid, item, column);
+            box.SelectedItem = box.ItemsSource.Cast<object>().First(choice => Shown(box, choice) == shown);
+        }
+
+        private static string Shown(ComboBox box, object choice)
+        {
+            return Convert.ToString(string.IsNullOrEmpty(box.DisplayMemberPath) ? choice : choice.GetType().GetProperty(box.DisplayMemberPath).GetValue(choice));
         }
 
         public static void Type(DataGrid grid, object item, int column, string text)

@@ -42,8 +42,8 @@ namespace SystemWindowsControls.Tests003
             Assert.Equal(new[] { "Age", "IsEqualTo", "0", "" }, Enumerable.Range(0, 4).Select(c => Host.Cell(grid, row, c)));
             Assert.Equal(new[] { true, false, true, true }, Buttons(filter, "Filter"));
 
-            Choose(grid, row, 0, "Full name");
-            Choose(grid, row, 1, "IsStartWithTo");
+            Host.Pick(grid, row, 0, "Full name");
+            Host.Pick(grid, row, 1, "IsStartWithTo");
             Host.Type(grid, row, 2, "An");
             Host.Type(grid, row, 3, "-");
             Host.Edit<CheckBox>(grid, row, 4).PerformClick();

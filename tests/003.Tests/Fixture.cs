@@ -59,12 +59,6 @@ namespace SystemWindowsControls.Tests003
             return new[] { "btnApply", "btnCancel", "btnDelete" + kind, "btnClear" + kind }.Select(name => Host.Find<ButtonBase>(control, name).IsEnabled).ToArray();
         }
 
-        public static void Choose(DataGrid grid, object row, int column, string shown)
-        {
-            ComboBox box = Host.Edit<ComboBox>(grid, row, column);
-            box.SelectedItem = box.ItemsSource.Cast<object>().First(item => ((item as DomainEntityField)?.DisplayName ?? item.ToString()) == shown);
-        }
-
         /// <summary>The per-row delete button of the row.</summary>
         public static ButtonBase RowButton(DataGrid grid, object row)
         {

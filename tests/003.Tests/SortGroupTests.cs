@@ -31,15 +31,15 @@ namespace SystemWindowsControls.Tests003
             object row = Assert.Single(Host.Rows(grid));
             Assert.Equal(new[] { true, false, true, true }, Buttons(sort, "Sort"));
 
-            Choose(grid, row, 0, "Full name");
-            Choose(grid, row, 1, "Descending");
+            Host.Pick(grid, row, 0, "Full name");
+            Host.Pick(grid, row, 1, "Descending");
             Assert.Equal(new[] { "Full name", "Descending" }, new[] { Host.Cell(grid, row, 0), Host.Cell(grid, row, 1) });
             Host.Click(sort, "btnApply");
             var applied = Assert.Single(source.SortDescriptors);
             Assert.Equal(("Name", ListSortDirection.Descending), (applied.PropertyPath, applied.Direction));
             Assert.Equal(new[] { false, true, true, true }, Buttons(sort, "Sort"));
 
-            Choose(grid, row, 1, "Ascending");
+            Host.Pick(grid, row, 1, "Ascending");
             Assert.True(Buttons(sort, "Sort")[0]);
             Host.Click(sort, "btnCancel");
             Assert.Equal("Descending", Host.Cell(grid, Assert.Single(Host.Rows(grid)), 1));
@@ -56,13 +56,13 @@ namespace SystemWindowsControls.Tests003
             object row = Assert.Single(Host.Rows(grid));
             Assert.Equal(new[] { true, false, true, true }, Buttons(group, "Group"));
 
-            Choose(grid, row, 0, "Area.Code");
+            Host.Pick(grid, row, 0, "Area.Code");
             Assert.Equal("Area.Code", Host.Cell(grid, row, 0));
             Host.Click(group, "btnApply");
             Assert.Equal("Region.Code", Assert.Single(source.GroupDescriptors).PropertyPath);
             Assert.Equal(new[] { false, true, true, true }, Buttons(group, "Group"));
 
-            Choose(grid, row, 0, "Age");
+            Host.Pick(grid, row, 0, "Age");
             Assert.True(Buttons(group, "Group")[0]);
             Host.Click(group, "btnCancel");
             Assert.Equal("Area.Code", Host.Cell(grid, Assert.Single(Host.Rows(grid)), 0));

@@ -62,36 +62,18 @@ namespace SystemWindowsControls.Tests005
             return Host.Rows(grid).Select(row => string.Join("|", grid.Columns.Select((c, i) => Host.Cell(grid, row, i)))).ToArray();
         }
 
-        private static string Text(object item)
-        {
-            return item is DomainEntityField field ? field.DisplayName : item.ToString();
-        }
-
-        private static string[] Offered(DataGrid grid, int row, int column)
-        {
-            ComboBox box = Host.Edit<ComboBox>(grid, Host.Rows(grid)[row], column);
-            return box.ItemsSource.Cast<object>().Select(item => Text(item)).ToArray();
-        }
-
-        /// <summary>Edits the cell and picks the item shown as the text.</summary>
-        private static void Choose(DataGrid grid, int row, int column, string text)
-        {
-            ComboBox box = Host.Edit<ComboBox>(grid, Host.Rows(grid)[row], column);
-            box.SelectedItem = box.ItemsSource.Cast<object>().Single(item => Text(item) == text);
-        }
-
         [Fact]
         public void FieldsOfferedByDisplayNameAndNarrowedByTheLists()
         {
             var filter = new DataFilter { DomainDataSource = Source(), DomainEntityFieldCollection = Fields() };
             DataGrid grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
-            Assert.Equal(new[] { "Years", "Customer name", "Place", "Joined" }, Offered(grid, 0, 0));
+            Assert.Equal(new[] { "Years", "Customer name", "Place", "Joined" }, Host.Offered(grid, Host.Rows(grid)[0], 0));
 
             var narrowed = new DataSort { DomainDataSource = Source(), IncludeFieldList = "Age, Name ,City", ExcludeFieldList = "City" };
             grid = Placed(narrowed, "dgSort");
             Host.Click(narrowed, "btnAddSort");
-            Assert.Equal(new[] { "Age", "Customer name" }, Offered(grid, 0, 0));
+            Assert.Equal(new[] { "Age", "Customer name" }, Host.Offered(grid, Host.Rows(grid)[0], 0));
         }
 
         [Fact]
@@ -114,7 +96,7 @@ namespace SystemWindowsControls.Tests005
             DataGrid grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
             Assert.Equal(new[] { "Age|IsEqualTo|0" }, Shown(grid));
-            Assert.Equal(new[] { "IsEqualTo", "IsGreaterThan", "IsGreaterThanOrEqualTo", "IsLessThan", "IsLessThanOrEqualTo", "IsNotEqualTo" }, Offered(grid, 0, 1));
+            Assert.Equal(new[] { "IsEqualTo", "IsGreaterThan", "IsGreaterThanOrEqualTo", "IsLessThan", "IsLessThanOrEqualTo", "IsNotEqualTo" }, Host.Offered(grid, Host.Rows(grid)[0], 1));
         }
 
         [Fact]
@@ -123,10 +105,10 @@ namespace SystemWindowsControls.Tests005
             var filter = new DataFilter { DomainDataSource = Source() };
             DataGrid grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
-            Choose(grid, 0, 1, "IsGreaterThan");
-            Choose(grid, 0, 0, "Town");
+            Host.Pick(grid, Host.Rows(grid)[0], 1, "IsGreaterThan");
+            Host.Pick(grid, Host.Rows(grid)[0], 0, "Town");
             Assert.Equal(new[] { "Town|IsGreaterThan|0" }, Shown(grid));
-            Choose(grid, 0, 0, "Joined");
+            Host.Pick(grid, Host.Rows(grid)[0], 0, "Joined");
             Assert.Equal(new[] { "Joined|IsEqualTo|0" }, Shown(grid));
         }
 
@@ -139,8 +121,8 @@ namespace SystemWindowsControls.Tests005
             var filter = new DataFilter { DomainDataSource = source };
             DataGrid grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
-            Choose(grid, 0, 0, "Customer name");
-            Choose(grid, 0, 1, "StartsWith");
+            Host.Pick(grid, Host.Rows(grid)[0], 0, "Customer name");
+            Host.Pick(grid, Host.Rows(grid)[0], 1, "StartsWith");
             Host.Type(grid, Host.Rows(grid)[0], 2, "An");
 
             Host.Click(filter, "btnApply");
@@ -182,8 +164,8 @@ namespace SystemWindowsControls.Tests005
             DataGrid grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
             Assert.Equal(new[] { "Age|IsGreaterThan|0" }, Shown(grid));
-            Assert.Equal(new[] { "more than", "equals" }, Offered(grid, 0, 1));
-            Choose(grid, 0, 1, "equals");
+            Assert.Equal(new[] { "more than", "equals" }, Host.Offered(grid, Host.Rows(grid)[0], 1));
+            Host.Pick(grid, Host.Rows(grid)[0], 1, "equals");
             Assert.Equal(new[] { "Age|IsEqualTo|0" }, Shown(grid));
         }
 
@@ -195,12 +177,12 @@ namespace SystemWindowsControls.Tests005
             DataGrid grid = Placed(sort, "dgSort");
             Host.Click(sort, "btnAddSort");
             Assert.Equal(new[] { "Age|Ascending" }, Shown(grid));
-            Assert.Equal(new[] { "Ascending", "Descending" }, Offered(grid, 0, 1));
-            Choose(grid, 0, 0, "Town");
-            Choose(grid, 0, 1, "Descending");
+            Assert.Equal(new[] { "Ascending", "Descending" }, Host.Offered(grid, Host.Rows(grid)[0], 1));
+            Host.Pick(grid, Host.Rows(grid)[0], 0, "Town");
+            Host.Pick(grid, Host.Rows(grid)[0], 1, "Descending");
 
             Host.Click(sort, "btnApply");
-            Choose(grid, 0, 1, "Ascending");
+            Host.Pick(grid, Host.Rows(grid)[0], 1, "Ascending");
             SortDescriptor applied = Assert.Single(source.SortDescriptors);
             Assert.Equal(("City", ListSortDirection.Descending), (applied.PropertyPath, applied.Direction));
             Assert.True(source.IsEnabled);
@@ -237,8 +219,8 @@ namespace SystemWindowsControls.Tests005
             DataGrid grid = Placed(sort, "dgSort");
             Host.Click(sort, "btnAddSort");
             Assert.Equal(new[] { "Age|Descending" }, Shown(grid));
-            Assert.Equal(new[] { "down", "up" }, Offered(grid, 0, 1));
-            Choose(grid, 0, 1, "up");
+            Assert.Equal(new[] { "down", "up" }, Host.Offered(grid, Host.Rows(grid)[0], 1));
+            Host.Pick(grid, Host.Rows(grid)[0], 1, "up");
             Assert.Equal(new[] { "Age|Ascending" }, Shown(grid));
         }
 
@@ -250,10 +232,10 @@ namespace SystemWindowsControls.Tests005
             DataGrid grid = Placed(group, "dgGroup");
             Host.Click(group, "btnAddGroup");
             Assert.Equal(new[] { "Age" }, Shown(grid));
-            Choose(grid, 0, 0, "Town");
+            Host.Pick(grid, Host.Rows(grid)[0], 0, "Town");
 
             Host.Click(group, "btnApply");
-            Choose(grid, 0, 0, "Age");
+            Host.Pick(grid, Host.Rows(grid)[0], 0, "Age");
             Assert.Equal("City", Assert.Single(source.GroupDescriptors).PropertyPath);
             Assert.True(source.IsEnabled);
         }
