@@ -1,7 +1,6 @@
 // Stand-in for the RIA Services 1.0 DomainDataSource and its descriptors (System.Windows.Controls),
 // used by parts 001, 003 and 005. It loads the query's entities but does not filter, sort or
 // group them: the controls' result is the descriptors it holds.
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

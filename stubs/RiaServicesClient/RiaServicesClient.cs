@@ -1,6 +1,5 @@
 // Stand-in for the WCF RIA Services client classes (System.ServiceModel.DomainServices.Client):
 // a DomainContext whose query methods return an EntityQuery<T> over the entities they yield.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

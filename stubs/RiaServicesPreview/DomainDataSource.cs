@@ -1,7 +1,6 @@
 // Stand-in for the older RIA Services DomainDataSource API that parts 002 and 004 are written
 // against: descriptors and their collections in System.Windows.Data, a settable FilterDescriptors,
 // Sort/GroupDescriptor.PropertyPath with a settable Value. It loads but does not filter data.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

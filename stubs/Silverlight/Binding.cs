@@ -1,6 +1,5 @@
 // Stand-in for Silverlight's data binding (System.Windows.Data): a dotted path on Source or on the
 // DataContext, OneWay/TwoWay, following dependency properties and INotifyPropertyChanged sources.
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -23,9 +22,8 @@ namespace System.Windows.Data
 {
     public enum BindingMode
     {
-        OneWay = 1,
-        OneTime = 2,
-        TwoWay = 3,
+        OneWay,
+        TwoWay,
     }
 
     public class Binding
@@ -39,7 +37,6 @@ namespace System.Windows.Data
 
         public PropertyPath Path { get; set; }
         public object Source { get; set; }
-        public string ElementName { get; set; }
         public BindingMode Mode { get; set; } = BindingMode.OneWay;
     }
 
@@ -66,12 +63,7 @@ namespace System.Windows.Data
             {
                 return ParentBinding.Source;
             }
-            var element = target as FrameworkElement;
-            if (ParentBinding.ElementName != null)
-            {
-                return element?.FindName(ParentBinding.ElementName);
-            }
-            return element?.DataContext;
+            return (target as FrameworkElement)?.DataContext;
         }
 
         /// <summary>Walks the path again, listening to every step, and updates the target.</summary>
@@ -93,10 +85,6 @@ namespace System.Windows.Data
                     current = null;
                     leafObject = null;
                 }
-            }
-            if (ParentBinding.Mode == BindingMode.OneTime)
-            {
-                Detach();
             }
             target.SetValue(property, ConvertTo(current, property.PropertyType), false);
         }

@@ -1,6 +1,5 @@
 // Stand-in for Silverlight's controls (System.Windows.Controls and .Primitives): templates applied
 // from Themes/generic.xaml, buttons with commands, text and check boxes, selectors, panels.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -67,7 +66,7 @@ namespace System.Windows.Controls
                 return false;
             }
             templateNames = new Dictionary<string, object>();
-            templateRoot = Template.Build(templateNames, this);
+            templateRoot = Template.Build(templateNames);
             templateRoot?.SetParent(this);
             OnApplyTemplate();
             return true;
@@ -95,25 +94,14 @@ namespace System.Windows.Controls
 
     public delegate void DependencyPropertyChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e);
 
-    [ContentProperty("Content")]
     public class ContentControl : Control
     {
-        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(OnContentChanged));
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(null));
 
         public object Content
         {
             get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
-        }
-
-        internal override IEnumerable<FrameworkElement> LogicalChildren
-        {
-            get { return base.LogicalChildren.Concat(Content is FrameworkElement element ? new[] { element } : Enumerable.Empty<FrameworkElement>()); }
-        }
-
-        private static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            (e.NewValue as FrameworkElement)?.SetParent(d);
         }
     }
 
@@ -146,7 +134,7 @@ namespace System.Windows.Controls
 
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((TextBox)d).TextChanged?.Invoke(d, new TextChangedEventArgs { OriginalSource = d });
+            ((TextBox)d).TextChanged?.Invoke(d, new TextChangedEventArgs());
         }
     }
 
@@ -198,31 +186,6 @@ namespace System.Windows.Controls
     {
     }
 
-    public class Grid : Panel
-    {
-    }
-
-    [ContentProperty("Child")]
-    public class Border : FrameworkElement
-    {
-        private UIElement child;
-
-        public UIElement Child
-        {
-            get { return child; }
-            set
-            {
-                child = value;
-                (value as FrameworkElement)?.SetParent(this);
-            }
-        }
-
-        internal override IEnumerable<FrameworkElement> LogicalChildren
-        {
-            get { return child is FrameworkElement element ? new[] { element } : Enumerable.Empty<FrameworkElement>(); }
-        }
-    }
-
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
         public SelectionChangedEventArgs(IList removedItems, IList addedItems)
@@ -237,7 +200,6 @@ namespace System.Windows.Controls
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
-    [ContentProperty("Items")]
     public class ItemsControl : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(OnItemsSourceChanged));
@@ -248,31 +210,34 @@ namespace System.Windows.Controls
             set { SetValue(ItemsSourceProperty, value); }
         }
 
-        public List<object> Items { get; } = new List<object>();
-
         public string DisplayMemberPath { get; set; }
 
-        /// <summary>The items shown: the ItemsSource's, else Items.</summary>
         internal IList<object> ShownItems
         {
-            get { return ItemsSource == null ? Items : ItemsSource.Cast<object>().ToList(); }
+            get { return (ItemsSource ?? new object[0]).Cast<object>().ToList(); }
         }
 
         internal virtual void OnItemsChanged()
         {
         }
 
-        private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        /// <summary>Moves the handler from the old source to the new one, where either notifies changes.</summary>
+        internal static void Follow(DependencyPropertyChangedEventArgs e, NotifyCollectionChangedEventHandler handler)
         {
-            var control = (ItemsControl)d;
             if (e.OldValue is INotifyCollectionChanged oldSource)
             {
-                oldSource.CollectionChanged -= control.OnSourceCollectionChanged;
+                oldSource.CollectionChanged -= handler;
             }
             if (e.NewValue is INotifyCollectionChanged newSource)
             {
-                newSource.CollectionChanged += control.OnSourceCollectionChanged;
+                newSource.CollectionChanged += handler;
             }
+        }
+
+        private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (ItemsControl)d;
+            Follow(e, control.OnSourceCollectionChanged);
             control.OnItemsChanged();
         }
 
@@ -288,7 +253,7 @@ namespace System.Windows.Controls
 
     public static class ToolTipService
     {
-        public static readonly DependencyProperty ToolTipProperty = DependencyProperty.RegisterAttached("ToolTip", typeof(object), typeof(ToolTipService), new PropertyMetadata(null));
+        public static readonly DependencyProperty ToolTipProperty = DependencyProperty.Register("ToolTip", typeof(object), typeof(ToolTipService), new PropertyMetadata(null));
 
         public static object GetToolTip(DependencyObject element)
         {
@@ -311,18 +276,11 @@ namespace System.Windows.Controls.Primitives
     public class ButtonBase : ContentControl
     {
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand), typeof(ButtonBase), new PropertyMetadata(OnCommandChanged));
-        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register("CommandParameter", typeof(object), typeof(ButtonBase), new PropertyMetadata(null));
 
         public ICommand Command
         {
             get { return (ICommand)GetValue(CommandProperty); }
             set { SetValue(CommandProperty, value); }
-        }
-
-        public object CommandParameter
-        {
-            get { return GetValue(CommandParameterProperty); }
-            set { SetValue(CommandParameterProperty, value); }
         }
 
         public event RoutedEventHandler Click;
@@ -338,10 +296,10 @@ namespace System.Windows.Controls.Primitives
             {
                 toggle.IsChecked = toggle.IsChecked != true;
             }
-            Click?.Invoke(this, new RoutedEventArgs { OriginalSource = this });
-            if (Command != null && Command.CanExecute(CommandParameter))
+            Click?.Invoke(this, new RoutedEventArgs());
+            if (Command != null && Command.CanExecute(null))
             {
-                Command.Execute(CommandParameter);
+                Command.Execute(null);
             }
         }
 
@@ -355,13 +313,13 @@ namespace System.Windows.Controls.Primitives
             if (e.NewValue is ICommand newCommand)
             {
                 newCommand.CanExecuteChanged += button.OnCanExecuteChanged;
-                button.IsEnabled = newCommand.CanExecute(button.CommandParameter);
+                button.IsEnabled = newCommand.CanExecute(null);
             }
         }
 
         private void OnCanExecuteChanged(object sender, EventArgs e)
         {
-            IsEnabled = Command == null || Command.CanExecute(CommandParameter);
+            IsEnabled = Command == null || Command.CanExecute(null);
         }
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for Silverlight's DataGrid (System.Windows.Controls.Data): rows generated from
 // ItemsSource, selection, columns, and cell editing that raises PreparingCellForEdit.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,16 +7,9 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using System.Windows.Markup;
 
 namespace System.Windows.Controls
 {
-    public enum DataGridSelectionMode
-    {
-        Extended,
-        Single,
-    }
-
     public class DataGridPreparingCellForEditEventArgs : EventArgs
     {
         internal DataGridPreparingCellForEditEventArgs(DataGridColumn column, FrameworkElement editingElement)
@@ -30,7 +22,6 @@ namespace System.Windows.Controls
         public FrameworkElement EditingElement { get; }
     }
 
-    [ContentProperty("Columns")]
     public class DataGrid : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(DataGrid), new PropertyMetadata(OnItemsSourceChanged));
@@ -82,8 +73,6 @@ namespace System.Windows.Controls
 
         public ObservableCollection<DataGridColumn> Columns { get; } = new ObservableCollection<DataGridColumn>();
         public bool AutoGenerateColumns { get; set; } = true;
-        public bool IsReadOnly { get; set; }
-        public DataGridSelectionMode SelectionMode { get; set; }
         public DataGridColumn CurrentColumn { get; set; }
 
         public event SelectionChangedEventHandler SelectionChanged;
@@ -93,7 +82,7 @@ namespace System.Windows.Controls
         public bool BeginEdit()
         {
             DataGridColumn column = CurrentColumn ?? Columns.FirstOrDefault();
-            if (SelectedItem == null || column == null || IsReadOnly || column.IsReadOnly)
+            if (SelectedItem == null || column == null)
             {
                 return false;
             }
@@ -207,14 +196,7 @@ namespace System.Windows.Controls
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var grid = (DataGrid)d;
-            if (e.OldValue is INotifyCollectionChanged oldSource)
-            {
-                oldSource.CollectionChanged -= grid.OnSourceCollectionChanged;
-            }
-            if (e.NewValue is INotifyCollectionChanged newSource)
-            {
-                newSource.CollectionChanged += grid.OnSourceCollectionChanged;
-            }
+            ItemsControl.Follow(e, grid.OnSourceCollectionChanged);
             grid.GenerateRows();
         }
 
@@ -259,8 +241,6 @@ namespace System.Windows.Controls
     public abstract class DataGridColumn : DependencyObject
     {
         public object Header { get; set; }
-        public bool IsReadOnly { get; set; }
-        public Visibility Visibility { get; set; }
 
         internal DataGrid OwningGrid { get; set; }
 

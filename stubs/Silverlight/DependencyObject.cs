@@ -1,6 +1,5 @@
 // Stand-in for the Silverlight runtime's dependency property system (System.Windows):
 // per-owner registration, metadata defaults, change callbacks only on a real change, bindings.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -71,11 +70,6 @@ namespace System.Windows
             return property;
         }
 
-        public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
-        {
-            return Register(name, propertyType, ownerType, defaultMetadata);
-        }
-
         /// <summary>Finds the property registered under this name by the type or one of its bases.</summary>
         internal static DependencyProperty Find(Type type, string name)
         {
@@ -134,16 +128,6 @@ namespace System.Windows
             if (updateSource && bindings.TryGetValue(dp, out var expression) && expression.ParentBinding.Mode == BindingMode.TwoWay)
             {
                 expression.UpdateSource();
-            }
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            object oldValue = GetValue(dp);
-            values.Remove(dp);
-            if (!Equals(oldValue, GetValue(dp)))
-            {
-                OnValueChanged(dp, oldValue, GetValue(dp));
             }
         }
 

@@ -1,9 +1,7 @@
 // Stand-in for the Silverlight runtime's element tree (System.Windows): names, DataContext
 // inheritance, resources, styles and templates read from XAML, routed events, MessageBox.
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Controls;
 using System.Xml.Linq;
 
 namespace System.Windows.Markup
@@ -35,31 +33,17 @@ namespace System.ComponentModel
 
 namespace System.Windows
 {
-    public enum Visibility
-    {
-        Visible,
-        Collapsed,
-    }
-
-    public enum MessageBoxResult
-    {
-        None = 0,
-        OK = 1,
-    }
-
     /// <summary>Writes the message to standard output and returns at once.</summary>
     public static class MessageBox
     {
-        public static MessageBoxResult Show(string messageBoxText)
+        public static void Show(string messageBoxText)
         {
             Console.WriteLine(messageBoxText);
-            return MessageBoxResult.OK;
         }
     }
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
@@ -108,9 +92,9 @@ namespace System.Windows
         internal XElement Content { get; set; }
         internal ResourceDictionary Resources { get; set; }
 
-        internal FrameworkElement Build(Dictionary<string, object> names, Control templatedParent)
+        internal FrameworkElement Build(Dictionary<string, object> names)
         {
-            return Content == null ? null : XamlReader.Build(Content, Resources, names, templatedParent) as FrameworkElement;
+            return Content == null ? null : XamlReader.Build(Content, Resources, names) as FrameworkElement;
         }
     }
 
@@ -118,19 +102,12 @@ namespace System.Windows
     {
         public DependencyObject LoadContent()
         {
-            return Build(new Dictionary<string, object>(), null);
+            return Build(new Dictionary<string, object>());
         }
     }
 
     public class UIElement : DependencyObject
     {
-        public static readonly DependencyProperty VisibilityProperty = DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), new PropertyMetadata(Visibility.Visible));
-
-        public Visibility Visibility
-        {
-            get { return (Visibility)GetValue(VisibilityProperty); }
-            set { SetValue(VisibilityProperty, value); }
-        }
     }
 
     public class FrameworkElement : UIElement
@@ -151,8 +128,6 @@ namespace System.Windows
             set { SetValue(DataContextProperty, value); }
         }
 
-        public object Tag { get; set; }
-
         public DependencyObject Parent { get; private set; }
 
         public ResourceDictionary Resources
@@ -160,9 +135,6 @@ namespace System.Windows
             get { return resources ?? (resources = new ResourceDictionary()); }
             set { resources = value; }
         }
-
-        /// <summary>The names of the template or XAML tree this element was built in.</summary>
-        internal Dictionary<string, object> NameScope { get; set; }
 
         public event EventHandler LayoutUpdated;
 
@@ -174,18 +146,6 @@ namespace System.Windows
             {
                 child.UpdateLayout();
             }
-        }
-
-        public object FindName(string name)
-        {
-            for (FrameworkElement element = this; element != null; element = element.Parent as FrameworkElement)
-            {
-                if (element.NameScope != null && element.NameScope.TryGetValue(name, out object found))
-                {
-                    return found;
-                }
-            }
-            return null;
         }
 
         internal virtual IEnumerable<FrameworkElement> LogicalChildren

@@ -1,7 +1,6 @@
 // Stand-in for Silverlight's XAML loader: reads Themes/generic.xaml of a control's assembly and
 // builds elements from it (x:Name, x:Key, property elements, {Binding}, {StaticResource},
 // {TemplateBinding}, templates kept to be built later).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,7 +24,6 @@ namespace System.Windows
         {
             public ResourceDictionary Resources;
             public Dictionary<string, object> Names;
-            public Control TemplatedParent;
             public Type StyleTargetType;
         }
 
@@ -56,14 +54,9 @@ namespace System.Windows
             }
         }
 
-        internal static object Build(XElement element, ResourceDictionary resources, Dictionary<string, object> names, Control templatedParent)
+        internal static object Build(XElement element, ResourceDictionary resources, Dictionary<string, object> names)
         {
-            object built = Create(element, new Context { Resources = resources, Names = names, TemplatedParent = templatedParent }, out _);
-            if (built is FrameworkElement root)
-            {
-                root.NameScope = names;
-            }
-            return built;
+            return Create(element, new Context { Resources = resources, Names = names }, out _);
         }
 
         private static object Create(XElement element, Context context, out object key)
@@ -79,13 +72,13 @@ namespace System.Windows
             if (instance is Style style)
             {
                 style.TargetType = ResolveType(element, (string)element.Attribute("TargetType"));
-                context = new Context { Resources = context.Resources, Names = context.Names, TemplatedParent = context.TemplatedParent, StyleTargetType = style.TargetType };
+                context = new Context { Resources = context.Resources, Names = context.Names, StyleTargetType = style.TargetType };
             }
             XElement resourcesElement = element.Elements().FirstOrDefault(e => e.Name.LocalName.EndsWith(".Resources"));
             if (resourcesElement != null && instance is FrameworkElement withResources)
             {
                 withResources.Resources.Outer = context.Resources;
-                context = new Context { Resources = withResources.Resources, Names = context.Names, TemplatedParent = context.TemplatedParent, StyleTargetType = context.StyleTargetType };
+                context = new Context { Resources = withResources.Resources, Names = context.Names, StyleTargetType = context.StyleTargetType };
                 foreach (XElement child in resourcesElement.Elements())
                 {
                     AddChild(withResources.Resources, Create(child, context, out object childKey), childKey);
@@ -132,10 +125,6 @@ namespace System.Windows
                     SetChildren(instance, ContentProperty(instance.GetType()), new[] { child }, context);
                 }
             }
-            if (!element.HasElements && !string.IsNullOrWhiteSpace(element.Value) && ContentProperty(instance.GetType()) is string content)
-            {
-                SetMember(element, instance, content, element.Value.Trim(), context);
-            }
             return instance;
         }
 
@@ -146,14 +135,6 @@ namespace System.Windows
 
         private static void SetChildren(object instance, string propertyName, IEnumerable<XElement> children, Context context)
         {
-            if (instance is ResourceDictionary dictionary && propertyName == null)
-            {
-                foreach (XElement child in children)
-                {
-                    AddChild(dictionary, Create(child, context, out object key), key);
-                }
-                return;
-            }
             PropertyInfo property = instance.GetType().GetProperty(propertyName);
             foreach (XElement child in children)
             {
@@ -231,9 +212,9 @@ namespace System.Windows
         private static object Evaluate(XElement element, string text, Type type, Context context)
         {
             string trimmed = text.Trim();
-            if (!trimmed.StartsWith("{") || trimmed.StartsWith("{}"))
+            if (!trimmed.StartsWith("{"))
             {
-                return Convert(element, trimmed.StartsWith("{}") ? trimmed.Substring(2) : text, type);
+                return Convert(element, text, type);
             }
             string body = trimmed.Substring(1, trimmed.Length - 2).Trim();
             int space = body.IndexOf(' ');
@@ -242,13 +223,7 @@ namespace System.Windows
             switch (extension)
             {
                 case "StaticResource":
-                    return context.Resources?.Find(parts[0]) ?? GenericResources(context.TemplatedParent?.GetType().Assembly ?? typeof(XamlReader).Assembly).Find(parts[0]);
-                case "x:Null":
-                    return null;
-                case "x:Type":
-                    return ResolveType(element, parts[0]);
-                case "TemplateBinding":
-                    return new Binding(parts[0]) { Source = context.TemplatedParent };
+                    return context.Resources.Find(parts[0]);
                 case "Binding":
                     var binding = new Binding();
                     foreach (string part in parts)
@@ -260,7 +235,6 @@ namespace System.Windows
                         {
                             case "Path": binding.Path = new PropertyPath(argumentValue); break;
                             case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), argumentValue); break;
-                            case "ElementName": binding.ElementName = argumentValue; break;
                             case "Source": binding.Source = Evaluate(element, argumentValue, typeof(object), context); break;
                         }
                     }
