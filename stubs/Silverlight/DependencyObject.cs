@@ -158,7 +158,7 @@ namespace System.Windows
     }
 
     /// <summary>A dependency object that is also an observable list.</summary>
-    public class DependencyObjectCollection<T> : DependencyObject, IList<T>, IList, INotifyCollectionChanged
+    public class DependencyObjectCollection<T> : DependencyObject, IList<T>, INotifyCollectionChanged
     {
         private readonly List<T> items = new List<T>();
 
@@ -175,22 +175,16 @@ namespace System.Windows
             }
         }
 
-        object IList.this[int index] { get => this[index]; set => this[index] = (T)value; }
         public int Count => items.Count;
         public bool IsReadOnly => false;
-        bool IList.IsFixedSize => false;
-        bool ICollection.IsSynchronized => false;
-        object ICollection.SyncRoot => this;
 
         public void Add(T item) => Insert(items.Count, item);
-        int IList.Add(object value) { Add((T)value); return items.Count - 1; }
 
         public void Insert(int index, T item)
         {
             items.Insert(index, item);
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
-        void IList.Insert(int index, object value) => Insert(index, (T)value);
 
         public bool Remove(T item)
         {
@@ -202,7 +196,6 @@ namespace System.Windows
             RemoveAt(index);
             return true;
         }
-        void IList.Remove(object value) => Remove((T)value);
 
         public void RemoveAt(int index)
         {
@@ -218,11 +211,8 @@ namespace System.Windows
         }
 
         public bool Contains(T item) => items.Contains(item);
-        bool IList.Contains(object value) => value is T item && Contains(item);
         public int IndexOf(T item) => items.IndexOf(item);
-        int IList.IndexOf(object value) => value is T item ? IndexOf(item) : -1;
         public void CopyTo(T[] array, int arrayIndex) => items.CopyTo(array, arrayIndex);
-        void ICollection.CopyTo(Array array, int index) => ((ICollection)items).CopyTo(array, index);
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
