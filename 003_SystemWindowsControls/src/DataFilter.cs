@@ -579,6 +579,9 @@ namespace System.Windows.Controls
                     ddsOld.FilterDescriptors.CollectionChanged -= df.FilterDescriptorsChanged;
             }
 
+            // Get OR Refresh Fields
+            df.RefreshListOfDomainEntityFields();
+
             // Get OR Refresh FilterDescriptors
             df.RefreshFilterItems();
 
@@ -590,7 +593,7 @@ namespace System.Windows.Controls
         private void RefreshFilterItems()
         {
             // Get FilterDescriptors, create internal copy to avoid updating Source entries (DAL)
-            Data.Utilities.GetDDSFilterDescriptorsCopy(DomainDataSource, DomainEntityFieldCollection.ToList(), dataGridFilterItems);
+            Data.Utilities.GetDDSFilterDescriptorsCopy(DomainDataSource, ListOfDomainEntityFields ?? DomainEntityFieldCollection.ToList(), dataGridFilterItems);
 
             RefreshControls();
         }
@@ -1519,7 +1522,7 @@ namespace System.Windows.Controls
             // Apply is offered only when the grid items differ from the data source descriptors,
             // so it stays disabled right after an apply or cancel until the user edits something.
             if (DomainDataSource != null)
-                return !(Data.Utilities.DDSFilterDescriptorsEqual(DomainDataSource, dataGridFilterItems)) || DomainDataSource.FilterDescriptors.Count != dataGridFilterItems.Count;
+                return !(Data.Utilities.DDSFilterDescriptorsEqual(DomainDataSource, dataGridFilterItems));
             else
                 return false;
         }
@@ -1550,7 +1553,7 @@ namespace System.Windows.Controls
             {
                 // The after-click handler may change the data source descriptors; the flag keeps
                 // those notifications from reloading the grid in the middle of the handler. The
-                // grid is refreshed once afterwards instead.
+                // rows are reloaded once afterwards instead.
                 changingFilterDescrs = true;
                 try 
                 {
@@ -1564,7 +1567,7 @@ namespace System.Windows.Controls
 
             // update the grid again if not already updated
             if (DomainDataSource != null)
-                RefreshControls();
+                RefreshFilterItems();
         }
 
         /// <summary>

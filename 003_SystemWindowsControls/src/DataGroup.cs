@@ -324,6 +324,7 @@ namespace System.Windows.Controls
 
             // The rows are rebuilt from the new source (or cleared against a null one) before
             // subscribing, so rebuilding does not raise a change that we handle.
+            dg.RefreshListOfDomainEntityFields();
             dg.RefreshGroupItems();
             if (dg.DomainDataSource!=null)
                 ((DependencyObjectCollection<GroupDescriptor>)dg.DomainDataSource.GroupDescriptors)
@@ -332,9 +333,9 @@ namespace System.Windows.Controls
         void RefreshGroupItems()
         {
             // Rebuilds dataGridGroupItems from the data source's GroupDescriptors, using the
-            // current field collection to match property paths, then rebinds the grid and
+            // current field list to match property paths, then rebinds the grid and
             // requeries the commands.
-            Utilities.GetDDSGroupDescriptorsCopy(DomainDataSource, DomainEntityFieldCollection.ToList(), dataGridGroupItems);
+            Utilities.GetDDSGroupDescriptorsCopy(DomainDataSource, ListOfDomainEntityFields ?? DomainEntityFieldCollection.ToList(), dataGridGroupItems);
             RefreshControls();
         }
         void GroupDescriptorsChanged(Object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -901,7 +902,7 @@ namespace System.Windows.Controls
             }
 
             if (this.DomainDataSource != null)
-                RefreshControls();
+                RefreshGroupItems();
         }
 
         public bool CanCancelFilters(object param)

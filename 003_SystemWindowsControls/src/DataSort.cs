@@ -364,8 +364,9 @@ namespace System.Windows.Controls
 					oldDDS.SortDescriptors.CollectionChanged -= owner.SortDescriptorsChanged;
 			}
 
-			// The rows are rebuilt from the new source, which may be null, before the handler is
-			// attached.
+			// The field list and then the rows are rebuilt from the new source, which may be null,
+			// before the handler is attached.
+			owner.RefreshListOfDomainEntityFields();
 			owner.RefreshSortItems();
 
 			if (owner.DomainDataSource != null)
@@ -375,9 +376,9 @@ namespace System.Windows.Controls
 		private void RefreshSortItems()
 		{
 			// The rows in dataGridSortItems are refilled from the DomainDataSource's current
-			// SortDescriptors, limited to the fields in DomainEntityFieldCollection. This runs
-			// whenever the source or the field collection changes.
-			Utilities.GetDDSSortDescriptorsCopy(DomainDataSource, DomainEntityFieldCollection.ToList(), dataGridSortItems);
+			// SortDescriptors, limited to ListOfDomainEntityFields (DomainEntityFieldCollection while
+			// that is not built). This runs whenever the source or the field collection changes.
+			Utilities.GetDDSSortDescriptorsCopy(DomainDataSource, ListOfDomainEntityFields ?? DomainEntityFieldCollection.ToList(), dataGridSortItems);
 			RefreshControls();
 		}
 
@@ -1184,7 +1185,7 @@ namespace System.Windows.Controls
 			}
 
 			if (DomainDataSource != null)
-				RefreshControls();
+				RefreshSortItems();
 		}
 
 		public bool CanCancelFilters(object param)

@@ -147,11 +147,12 @@ namespace System.Windows.Controls
         {
             get
             {
-                // Built once on first read and then cached. Changing DomainDataSource,
-                // IncludeFieldList, ExcludeFieldList or DomainEntityFieldCollection after this
-                // does not rebuild the list, so those should be set before the combo boxes or the
-                // add button are first used.
-                if (listOfDomainEntityFields == null)
+                // Built on first read, and again while it is empty; once it holds fields it is
+                // cached. Changing DomainDataSource, IncludeFieldList, ExcludeFieldList or
+                // DomainEntityFieldCollection after this does not rebuild the list, so those
+                // should be set before a loaded DomainDataSource is assigned and before the combo
+                // boxes or the add button are first used.
+                if (listOfDomainEntityFields == null || listOfDomainEntityFields.Count == 0)
                     listOfDomainEntityFields =
                         Utilities.GetListOfDomainEntityFields(DomainDataSource,
                                                               Utilities.ParseStringAsListOfString(IncludeFieldList),
@@ -414,9 +415,10 @@ namespace System.Windows.Controls
             // Runs whenever a data source is assigned, which can be before the template is
             // applied. Here dgFilter may still be null, so the rows are filled into
             // dataGridFilterItems and the refresh below has to allow a null grid. OnApplyTemplate
-            // binds the rows later.
+            // binds the rows later. The collection's list is used while the source has nothing
+            // loaded to build ListOfDomainEntityFields from.
             Utilities.GetDDSFilterDescriptorsCopy(dataFilter.DomainDataSource,
-                                                  dataFilter.DomainEntityFieldCollection.ToList() ,
+                                                  dataFilter.ListOfDomainEntityFields.Count > 0 ? dataFilter.ListOfDomainEntityFields : dataFilter.DomainEntityFieldCollection.ToList(),
                                                   dataFilter.dataGridFilterItems);
             Utilities.DataGridRefreshItemsSource(dataFilter.dgFilter, dataFilter.dataGridFilterItems);
         }
@@ -935,9 +937,6 @@ namespace System.Windows.Controls
             // descriptors back into the grid rows, so any rows the user has not applied are
             // dropped and the grid matches what the source is filtering on.
             DomainDataSource.IsEnabled = false;
-            // This passes ListOfDomainEntityFields, while OnDomainDataSourcePropertyChanged passes
-            // DomainEntityFieldCollection.ToList(), so the two paths can build rows against
-            // different field lists.
             Utilities.GetDDSFilterDescriptorsCopy(DomainDataSource, ListOfDomainEntityFields, dataGridFilterItems);
             Utilities.DataGridRefreshItemsSource(dgFilter, dataGridFilterItems);
             DomainDataSource.IsEnabled = true;

@@ -310,8 +310,9 @@ namespace System.Windows.Controls
             DataGroup dataGroup = d as DataGroup;
             if (null == dataGroup) return;
 
-            // once we have DDS then we can populate DataGridGroupItem from DDS
-            Utilities.GetDDSGroupDescriptorsCopy(dataGroup.DomainDataSource, dataGroup.DomainEntityFieldCollection.ToList(), dataGroup.dataGridGroupItems);
+            // once we have DDS then we can populate DataGridGroupItem from DDS; the collection's
+            // list is used while the source has nothing loaded to build the field list from
+            Utilities.GetDDSGroupDescriptorsCopy(dataGroup.DomainDataSource, dataGroup.ListOfDomainEntityFields.Count > 0 ? dataGroup.ListOfDomainEntityFields : dataGroup.DomainEntityFieldCollection.ToList(), dataGroup.dataGridGroupItems);
             // The grid is refreshed so that it shows the reloaded list. Before the template is
             // applied, dgGroup is still null at this point.
             Utilities.DataGridRefreshItemsSource(dataGroup.dgGroup, dataGroup.dataGridGroupItems);
@@ -413,12 +414,12 @@ namespace System.Windows.Controls
         {
             get
             {
-                if (null == listOfDomainEntityFields)
+                if (null == listOfDomainEntityFields || listOfDomainEntityFields.Count == 0)
                 {
-                    // The list is built once, on first read, from the DomainDataSource, the
-                    // include and exclude lists and the field collection. After that it is never
-                    // rebuilt. Set those inputs before the first combo box edit or the first Add
-                    // click.
+                    // The list is built on first read, and again while it is empty, from the
+                    // DomainDataSource, the include and exclude lists and the field collection.
+                    // Once it holds fields it is never rebuilt. Set those inputs before a loaded
+                    // DomainDataSource is assigned, the first combo box edit or the first Add click.
                     listOfDomainEntityFields = Utilities.GetListOfDomainEntityFields(DomainDataSource, Utilities.ParseStringAsListOfString(IncludeFieldList), Utilities.ParseStringAsListOfString(ExcludeFieldList), DomainEntityFieldCollection);
                 }
                 return listOfDomainEntityFields;

@@ -357,8 +357,9 @@ namespace System.Windows.Controls
 
             // Replacing the data source reloads the rows from its current sort descriptors, so the
             // editor starts from whatever sort the source already has; this runs even before a
-            // template is applied, when dgSort is still null.
-            Data.Utilities.GetDDSSortDescriptorsCopy(ds.DomainDataSource, ds.DomainEntityFieldCollection.ToList(), ds.dataGridSortItems);
+            // template is applied, when dgSort is still null. The collection's list is used while
+            // the source has nothing loaded to build ListOfDomainEntityFields from.
+            Data.Utilities.GetDDSSortDescriptorsCopy(ds.DomainDataSource, ds.ListOfDomainEntityFields.Count > 0 ? ds.ListOfDomainEntityFields : ds.DomainEntityFieldCollection.ToList(), ds.dataGridSortItems);
             Data.Utilities.DataGridRefreshItemsSource(ds.dgSort, ds.dataGridSortItems);
         }
 
@@ -461,11 +462,12 @@ namespace System.Windows.Controls
         {
             get
             {
-                if (listOfDomainEntityFields == null)
+                if (listOfDomainEntityFields == null || listOfDomainEntityFields.Count == 0)
                 {
-                    // Built once and then cached, so later changes to DomainDataSource,
-                    // IncludeFieldList, ExcludeFieldList or DomainEntityFieldCollection do not
-                    // alter the fields offered in the editor combo box.
+                    // Built again while it is empty, then cached, so later changes to
+                    // DomainDataSource, IncludeFieldList, ExcludeFieldList or
+                    // DomainEntityFieldCollection do not alter the fields offered in the editor
+                    // combo box. Assigning a loaded DomainDataSource reads it.
                     listOfDomainEntityFields = Data.Utilities.GetListOfDomainEntityFields(DomainDataSource, Data.Utilities.ParseStringAsListOfString(IncludeFieldList), Data.Utilities.ParseStringAsListOfString(ExcludeFieldList), DomainEntityFieldCollection);
                 }
             

@@ -176,6 +176,7 @@ namespace SystemWindowsControls.Tests001
             source.FilterDescriptors.Add(new FilterDescriptor("Name", FilterOperator.Contains, "a"));
             Assert.False(source.DDSFilterDescriptorsEqual(items));
             items.Add(new DataGridFilterItem(null) { FilterDescriptor = new FilterDescriptor("Name", FilterOperator.Contains, "a") });
+            Assert.False(source.DDSFilterDescriptorsEqual(items));
             items.Add(new DataGridFilterItem(null) { FilterDescriptor = new FilterDescriptor("Age", FilterOperator.IsEqualTo, "5") });
             Assert.True(source.DDSFilterDescriptorsEqual(items));
 
@@ -246,6 +247,7 @@ namespace SystemWindowsControls.Tests001
             Assert.Throws<ArgumentException>(() => Utilities.GetFilterOperatorByLocalization("Nope", names));
             Assert.Equal("Begins", Utilities.GetLocalizationByFilterOperator(FilterOperator.StartsWith, names));
             Assert.Equal("StartsWith", Utilities.GetLocalizationByFilterOperator(FilterOperator.StartsWith, new FilterOperatorLocalizationCollection()));
+            Assert.Equal("EndsWith", Utilities.GetLocalizationByFilterOperator(FilterOperator.EndsWith, names));
 
             var byType = new List<FilterOperator> { FilterOperator.IsEqualTo, FilterOperator.StartsWith, FilterOperator.Contains };
             Assert.Equal(new[] { "Begins", "Is" }, Utilities.GetListOfFilterOperatorNames(names, byType));
@@ -266,6 +268,7 @@ namespace SystemWindowsControls.Tests001
             Assert.Throws<ArgumentException>(() => Utilities.GetSortDescriptorByLocalization("Sideways", names));
             Assert.Equal("Down", Utilities.GetLocalizationBySortDirection(ListSortDirection.Descending, names));
             Assert.Equal("Descending", Utilities.GetLocalizationBySortDirection(ListSortDirection.Descending, null));
+            Assert.Equal("Ascending", Utilities.GetLocalizationBySortDirection(ListSortDirection.Ascending, new SortDirectionLocalizationCollection { names[1] }));
 
             Assert.Equal(new[] { "Up", "Down" }, Utilities.GetListOfSortDirectionNames(names));
             Assert.Equal(new[] { "Ascending", "Descending" }, Utilities.GetListOfSortDirectionNames(null));

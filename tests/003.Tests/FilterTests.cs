@@ -86,7 +86,7 @@ namespace SystemWindowsControls.Tests003
             var filter = Filter(Source(), out DataGrid grid, 2);
             List<object> rows = Host.Rows(grid);
             grid.SelectedItem = rows[1];
-            Assert.Equal("Remove Filter", ToolTipService.GetToolTip(RowButton(grid, rows[1])));
+            Assert.Equal("Remove Filter", RowButton(grid, rows[1]).GetValue(ToolTipService.ToolTipProperty));
             RowButton(grid, rows[1]).PerformClick();
             Assert.Equal(new[] { rows[0] }, Host.Rows(grid));
         }
@@ -114,7 +114,13 @@ namespace SystemWindowsControls.Tests003
 
             filter.ListenFilterDescriptorsChanges = true;
             source.FilterDescriptors.Add(new FilterDescriptor("Age", FilterOperator.IsLessThanTo, 40));
-            Assert.Equal(new[] { "Name", "Age" }, Host.Rows(grid).Select(row => Host.Cell(grid, row, 0)));
+            Assert.Equal(new[] { "Full name", "Age" }, Host.Rows(grid).Select(row => Host.Cell(grid, row, 0)));
+            Assert.Contains("IsStartWithTo", Host.Offered(grid, Host.Rows(grid)[0], 1));
+            Assert.DoesNotContain("IsStartWithTo", Host.Offered(grid, Host.Rows(grid)[1], 1));
+
+            Filter(source, out DataGrid placed);
+            Assert.Equal(new[] { "Full name", "Age" }, Host.Rows(placed).Select(row => Host.Cell(placed, row, 0)));
+            Assert.Contains("IsLessThanTo", Host.Offered(placed, Host.Rows(placed)[1], 1));
         }
 
         [Fact]
@@ -142,11 +148,12 @@ namespace SystemWindowsControls.Tests003
             filter.OnApplyButtonBeforeClick += (s, e) => raised.Add("apply before");
             filter.OnApplyButtonAfterClick += (s, e) => { raised.Add("apply after"); source.FilterDescriptors.Add(new FilterDescriptor("Name", FilterOperator.IsEqualTo, "Ann")); };
             filter.OnCancelButtonBeforeClick += (s, e) => raised.Add("cancel before");
-            filter.OnCancelButtonAfterClick += (s, e) => raised.Add("cancel after");
+            filter.OnCancelButtonAfterClick += (s, e) => { raised.Add("cancel after"); source.FilterDescriptors.Add(new FilterDescriptor("Age", FilterOperator.IsEqualTo, 30)); };
 
             Host.Click(filter, "btnApply");
             Assert.Equal(2, Host.Rows(grid).Count);
             Host.Click(filter, "btnCancel");
+            Assert.Equal(3, Host.Rows(grid).Count);
             Assert.Equal(new[] { "apply before", "apply after", "cancel before", "cancel after" }, raised);
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -81,7 +82,7 @@ namespace SystemWindowsControls.Tests003
             Assert.Equal(new[] { rows[1], rows[3] }, Host.Rows(grid));
 
             grid.SelectedItem = rows[3];
-            Assert.Equal("Remove " + kind, ToolTipService.GetToolTip(RowButton(grid, rows[3])));
+            Assert.Equal("Remove " + kind, RowButton(grid, rows[3]).GetValue(ToolTipService.ToolTipProperty));
             RowButton(grid, rows[3]).PerformClick();
             Assert.Equal(new[] { rows[1] }, Host.Rows(grid));
 
@@ -89,52 +90,34 @@ namespace SystemWindowsControls.Tests003
             Assert.Empty(Host.Rows(grid));
         }
 
-        [Fact]
-        public void SortListensCanCancelAndRaisesClickEvents()
+        [Theory, InlineData("Sort"), InlineData("Group")]
+        public void ListensCanCancelAndRaisesClickEvents(string kind)
         {
             var source = Source();
-            var sort = Placed(new DataSort { DomainDataSource = source, ListenSortDescriptorsChanges = true }, "Sort", out DataGrid grid, 0);
-            source.SortDescriptors.Add(new SortDescriptor("Age", ListSortDirection.Descending));
-            Assert.Equal("Descending", Host.Cell(grid, Assert.Single(Host.Rows(grid)), 1));
+            Control control = kind == "Sort" ? new DataSort { DomainDataSource = source, ListenSortDescriptorsChanges = true } : new DataGroup { DomainDataSource = source, ListenGroupDescriptorsChanges = true };
+            Placed(control, kind, out DataGrid grid, 0);
+            if (kind == "Sort")
+                source.SortDescriptors.Add(new SortDescriptor("Name", ListSortDirection.Descending));
+            else
+                source.GroupDescriptors.Add(new GroupDescriptor("Name"));
+            Assert.Equal("Full name", Host.Cell(grid, Assert.Single(Host.Rows(grid)), 0));
 
             var raised = new List<string>();
             bool allow = false;
-            sort.OnCanCancel += (s, e) => allow;
-            sort.OnApplyButtonBeforeClick += (s, e) => raised.Add("apply before");
-            sort.OnApplyButtonAfterClick += (s, e) => raised.Add("apply after");
-            sort.OnCancelButtonBeforeClick += (s, e) => raised.Add("cancel before");
-            sort.OnCancelButtonAfterClick += (s, e) => raised.Add("cancel after");
-            Host.Click(sort, "btnAddSort");
-            Assert.False(Buttons(sort, "Sort")[1]);
+            dynamic events = control;
+            events.OnCanCancel += (System.Windows.Controls.Data.CanCancelEventHandler)((s, e) => allow);
+            events.OnApplyButtonBeforeClick += (EventHandler)((s, e) => raised.Add("apply before"));
+            events.OnApplyButtonAfterClick += (EventHandler)((s, e) => raised.Add("apply after"));
+            events.OnCancelButtonBeforeClick += (EventHandler)((s, e) => raised.Add("cancel before"));
+            events.OnCancelButtonAfterClick += (EventHandler)((s, e) => { raised.Add("cancel after"); source.GroupDescriptors.Add(new GroupDescriptor("Age")); source.SortDescriptors.Add(new SortDescriptor("Age", ListSortDirection.Ascending)); });
+            Host.Click(control, "btnAdd" + kind);
+            Assert.False(Buttons(control, kind)[1]);
             allow = true;
-            Host.Click(sort, "btnAddSort");
-            Host.Click(sort, "btnApply");
-            Host.Click(sort, "btnCancel");
+            Host.Click(control, "btnAdd" + kind);
+            Host.Click(control, "btnApply");
+            Host.Click(control, "btnCancel");
             Assert.Equal(new[] { "apply before", "apply after", "cancel before", "cancel after" }, raised);
-        }
-
-        [Fact]
-        public void GroupListensCanCancelAndRaisesClickEvents()
-        {
-            var source = Source();
-            var group = Placed(new DataGroup { DomainDataSource = source, ListenGroupDescriptorsChanges = true }, "Group", out DataGrid grid, 0);
-            source.GroupDescriptors.Add(new GroupDescriptor("Name"));
-            Assert.Equal("Name", Host.Cell(grid, Assert.Single(Host.Rows(grid)), 0));
-
-            var raised = new List<string>();
-            bool allow = false;
-            group.OnCanCancel += (s, e) => allow;
-            group.OnApplyButtonBeforeClick += (s, e) => raised.Add("apply before");
-            group.OnApplyButtonAfterClick += (s, e) => raised.Add("apply after");
-            group.OnCancelButtonBeforeClick += (s, e) => raised.Add("cancel before");
-            group.OnCancelButtonAfterClick += (s, e) => raised.Add("cancel after");
-            Host.Click(group, "btnAddGroup");
-            Assert.False(Buttons(group, "Group")[1]);
-            allow = true;
-            Host.Click(group, "btnAddGroup");
-            Host.Click(group, "btnApply");
-            Host.Click(group, "btnCancel");
-            Assert.Equal(new[] { "apply before", "apply after", "cancel before", "cancel after" }, raised);
+            Assert.Equal(4, Host.Rows(grid).Count);
         }
     }
 }

@@ -60,6 +60,10 @@ namespace SystemWindowsControls.Tests003
 
             Assert.False(source.DDSFilterDescriptorsEqual(new List<DataGridFilterItem>()));
             Assert.True(source.DDSFilterDescriptorsEqual(new List<DataGridFilterItem> { item(new FilterDescriptor("Name", FilterOperator.IsStartWithTo, "A")), item(new FilterDescriptor("Age", FilterOperator.IsEqualTo, "5")) }));
+            Assert.False(source.DDSFilterDescriptorsEqual(new List<DataGridFilterItem> { item(new FilterDescriptor("Age", FilterOperator.IsEqualTo, 5)) }));
+            source = new DomainDataSource();
+            source.FilterDescriptors.Add(new FilterDescriptor("Age", FilterOperator.IsEqualTo, 5));
+            Assert.True(source.DDSFilterDescriptorsEqual(new List<DataGridFilterItem> { item(new FilterDescriptor("Age", FilterOperator.IsEqualTo, 5)) }));
             Assert.False(source.DDSFilterDescriptorsEqual(new List<DataGridFilterItem> { item(new FilterDescriptor("Age", FilterOperator.IsEqualTo, 5) { IsCaseSensitive = true }) }));
             Assert.False(source.DDSFilterDescriptorsEqual(new List<DataGridFilterItem> { item(new FilterDescriptor("Age", FilterOperator.IsEqualTo, 5) { IgnoredValue = 0 }) }));
         }
@@ -82,6 +86,16 @@ namespace SystemWindowsControls.Tests003
             Assert.True(source.DDSGroupDescriptorsEqual(new List<DataGridGroupItem> { group("Age"), group("Name") }));
             Assert.False(source.DDSGroupDescriptorsEqual(new List<DataGridGroupItem> { group("Name"), group("Age") }));
             Assert.False(source.DDSGroupDescriptorsEqual(new List<DataGridGroupItem> { group("Age") }));
+        }
+
+        [Fact]
+        public void LocalizationsFallBackToTheEnumName()
+        {
+            var operators = new FilterOperatorLocalizationCollection { new FilterOperatorLocalization { Operator = FilterOperator.IsEqualTo, Localization = "Is" } };
+            Assert.Equal("Is", Utilities.GetLocalizationByFilterOperator(FilterOperator.IsEqualTo, operators));
+            Assert.Equal("IsStartWithTo", Utilities.GetLocalizationByFilterOperator(FilterOperator.IsStartWithTo, operators));
+            var directions = new SortDirectionLocalizationCollection { new SortDirectionLocalization { Direction = ListSortDirection.Descending, Localization = "Down" } };
+            Assert.Equal("Ascending", Utilities.GetLocalizationBySortDirection(ListSortDirection.Ascending, directions));
         }
     }
 }

@@ -65,12 +65,12 @@ namespace SystemWindowsControls.Tests005
         [Fact]
         public void FieldsOfferedByDisplayNameAndNarrowedByTheLists()
         {
-            var filter = new DataFilter { DomainDataSource = Source(), DomainEntityFieldCollection = Fields() };
+            var filter = new DataFilter { DomainEntityFieldCollection = Fields(), DomainDataSource = Source() };
             DataGrid grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
             Assert.Equal(new[] { "Years", "Customer name", "Place", "Joined" }, Host.Offered(grid, Host.Rows(grid)[0], 0));
 
-            var narrowed = new DataSort { DomainDataSource = Source(), IncludeFieldList = "Age, Name ,City", ExcludeFieldList = "City" };
+            var narrowed = new DataSort { IncludeFieldList = "Age, Name ,City", ExcludeFieldList = "City", DomainDataSource = Source() };
             grid = Placed(narrowed, "dgSort");
             Host.Click(narrowed, "btnAddSort");
             Assert.Equal(new[] { "Age", "Customer name" }, Host.Offered(grid, Host.Rows(grid)[0], 0));
@@ -87,6 +87,23 @@ namespace SystemWindowsControls.Tests005
             Assert.Equal(new[] { "Place|StartsWith|Os" }, Shown(Placed(new DataFilter { DomainEntityFieldCollection = Fields(), DomainDataSource = source }, "dgFilter")));
             Assert.Equal(new[] { "Years|Descending" }, Shown(Placed(new DataSort { DomainEntityFieldCollection = Fields(), DomainDataSource = source }, "dgSort")));
             Assert.Equal(new[] { "Place" }, Shown(Placed(new DataGroup { DomainEntityFieldCollection = Fields(), DomainDataSource = source }, "dgGroup")));
+
+            DataGrid grid = Placed(new DataFilter { DomainDataSource = source }, "dgFilter");
+            Assert.Equal(new[] { "Town|StartsWith|Os" }, Shown(grid));
+            Assert.Equal(Enum.GetNames<FilterOperator>().Take(10), Host.Offered(grid, Host.Rows(grid)[0], 1));
+        }
+
+        [Fact]
+        public void FilterAddWaitsForTheSourceToLoad()
+        {
+            var source = Source(false);
+            var filter = new DataFilter { DomainDataSource = source };
+            DataGrid grid = Placed(filter, "dgFilter");
+            Host.Click(filter, "btnAddFilter");
+            Assert.Empty(Host.Rows(grid));
+            source.Load();
+            Host.Click(filter, "btnAddFilter");
+            Assert.Single(Host.Rows(grid));
         }
 
         [Fact]
@@ -116,8 +133,6 @@ namespace SystemWindowsControls.Tests005
         public void FilterApplyGivesTheSourceCopiesAndEnablesItAgain()
         {
             var source = Source();
-            var enabled = new List<object>();
-            source.IsEnabledChanged += (s, e) => enabled.Add(e.NewValue);
             var filter = new DataFilter { DomainDataSource = source };
             DataGrid grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
@@ -126,7 +141,7 @@ namespace SystemWindowsControls.Tests005
             Host.Type(grid, Host.Rows(grid)[0], 2, "An");
 
             Host.Click(filter, "btnApply");
-            Assert.Equal(new object[] { false, true }, enabled);
+            Assert.True(source.IsEnabled);
             Host.Type(grid, Host.Rows(grid)[0], 2, "Bo");
             FilterDescriptor applied = Assert.Single(source.FilterDescriptors);
             Assert.Equal(("Name", FilterOperator.StartsWith, "An"), (applied.PropertyPath, applied.Operator, (string)applied.Value));

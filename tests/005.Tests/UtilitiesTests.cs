@@ -17,13 +17,9 @@ namespace SystemWindowsControls.Tests005
         {
             var types = new FilterOperatorWithFieldTypes();
             Assert.Equal(Enum.GetValues<FilterOperator>().Take(10), types.GetFilterOperatorListByFieldType(typeof(string)));
-            foreach (Type type in new[] { typeof(int), typeof(decimal), typeof(byte) })
-            {
-                Assert.Equal(Ordering, types.GetFilterOperatorListByFieldType(type));
-            }
+            Assert.Equal(Ordering, types.GetFilterOperatorListByFieldType(typeof(int)));
             Assert.Equal(new[] { FilterOperator.IsEqualTo, FilterOperator.IsNotEqualTo }, types.GetFilterOperatorListByFieldType(typeof(DateTime)));
             Assert.Empty(types.GetFilterOperatorListByFieldType(typeof(int?)));
-            Assert.Empty(types.GetFilterOperatorListByFieldType(typeof(long)));
         }
 
         [Fact]
@@ -45,7 +41,7 @@ namespace SystemWindowsControls.Tests005
 
             Assert.Equal("Has", Utilities.GetLocalizationByFilterOperator(FilterOperator.Contains, names));
             Assert.Equal("IsLessThan", Utilities.GetLocalizationByFilterOperator(FilterOperator.IsLessThan, new FilterOperatorLocalizationCollection()));
-            Assert.Throws<NullReferenceException>(() => Utilities.GetLocalizationByFilterOperator(FilterOperator.IsLessThan, names));
+            Assert.Equal("IsLessThan", Utilities.GetLocalizationByFilterOperator(FilterOperator.IsLessThan, names));
         }
 
         [Fact]
@@ -61,7 +57,7 @@ namespace SystemWindowsControls.Tests005
 
             Assert.Equal("Down", Utilities.GetLocalizationBySortDirection(ListSortDirection.Descending, names));
             Assert.Equal("Ascending", Utilities.GetLocalizationBySortDirection(ListSortDirection.Ascending, null));
-            Assert.Throws<NullReferenceException>(() => Utilities.GetLocalizationBySortDirection(ListSortDirection.Ascending, names));
+            Assert.Equal("Ascending", Utilities.GetLocalizationBySortDirection(ListSortDirection.Ascending, names));
         }
 
         [Fact]

@@ -38,18 +38,20 @@ namespace System.Windows.Controls.Data
         /// </summary>
         public static bool DDSFilterDescriptorsEqual(this DomainDataSource dds, List<DataGridFilterItem> dataGridFilterItems)
         {
-            // Only checks that every item has a matching descriptor in the data source. Extra
-            // descriptors in the data source and differences in order are not detected, so this is
-            // containment, not equality.
+            // The counts must match and every item must have a matching descriptor in the data
+            // source. Differences in order are not detected.
             bool result = true;
 
             if (dds == null)
                 return false;
 
             // A null list is only caught here when the data source has descriptors. A null list
-            // with an empty data source reaches the foreach and throws.
+            // with an empty data source reaches the Count check and throws.
             if ((dataGridFilterItems == null || dataGridFilterItems.Count == 0)
                 && dds.FilterDescriptors.Count > 0)
+                return false;
+
+            if (dataGridFilterItems.Count != dds.FilterDescriptors.Count)
                 return false;
 
             foreach (DataGridFilterItem f in dataGridFilterItems)
@@ -605,7 +607,7 @@ namespace System.Windows.Controls.Data
         public static string GetLocalizationByFilterOperator(FilterOperator filterOperator, FilterOperatorLocalizationCollection localizationList)
         {
             var result = filterOperator.ToString();
-            if (localizationList != null && localizationList.Count > 0)
+            if (localizationList != null && localizationList.Any(r => r.Operator == filterOperator))
                 result = localizationList.Where(r => r.Operator == filterOperator).FirstOrDefault().Localization;
 
             return result;
@@ -641,7 +643,7 @@ namespace System.Windows.Controls.Data
         public static string GetLocalizationBySortDirection(ListSortDirection sortDirection, SortDirectionLocalizationCollection localizationList)
         {
             var result = sortDirection.ToString();
-            if (localizationList != null && localizationList.Count > 0)
+            if (localizationList != null && localizationList.Any(r => r.Direction == sortDirection))
                 result = localizationList.Where(r => r.Direction == sortDirection).FirstOrDefault().Localization;
 
             return result;

@@ -62,9 +62,11 @@ namespace System.Windows.Controls.Data
             if (dataGridFilterItems == null)
                 return true;
 
-            // Each item only has to find some equal descriptor on the source. Counts are not
-            // compared and order is ignored, so the source may hold extra filters and the result
-            // can still be true. Duplicate items may also match the same descriptor.
+            if (dataGridFilterItems.Count != dds.FilterDescriptors.Count)
+                return false;
+
+            // Each item has to find some equal descriptor on the source. Order is ignored, and
+            // duplicate items may match the same descriptor.
             foreach (DataGridFilterItem dataGridFilterItem in dataGridFilterItems)
             {
                 bool isEqual = false;
@@ -713,10 +715,8 @@ namespace System.Windows.Controls.Data
         {
             string localization = filterOperator.ToString();
 
-            if (localizationList != null && localizationList.Count > 0)
+            if (localizationList != null && localizationList.Any(r => r.Operator == filterOperator))
             {
-                // Throws when the collection is non-empty but lacks an entry for this operator.
-                // The plain enum name is used only when the collection is null or empty.
                 localization = localizationList.Where(r => r.Operator == filterOperator).FirstOrDefault().Localization;
             }
 
@@ -767,9 +767,8 @@ namespace System.Windows.Controls.Data
         {
             string localization = sortDirection.ToString();
 
-            if (localizationList != null && localizationList.Count > 0)
+            if (localizationList != null && localizationList.Any(r => r.Direction == sortDirection))
             {
-                // Throws when the collection is non-empty but has no entry for this direction.
                 localization = localizationList.Where(r => r.Direction == sortDirection).FirstOrDefault().Localization;
             }
 

@@ -411,15 +411,11 @@ namespace System.Windows.Controls.Data
             return resultFO;
         } // GetFilterOperatorByLocalization
 
-        /// <summary>
-        /// With a non-empty collection that lacks this operator, FirstOrDefault returns null and
-        /// reading Localization throws.
-        /// </summary>
         public static string GetLocalizationByFilterOperator(FilterOperator filterOperator, FilterOperatorLocalizationCollection localizationList)
         {
             string resultLocalization = filterOperator.ToString();
             
-            if (localizationList != null && localizationList.Count > 0)
+            if (localizationList != null && localizationList.Any(r => r.Operator == filterOperator))
             {
                 resultLocalization = localizationList
                                         .Where(r => r.Operator == filterOperator).FirstOrDefault()
@@ -465,14 +461,11 @@ namespace System.Windows.Controls.Data
             return resultSD;
         } // GetSortDescriptorByLocalization
 
-        /// <summary>
-        /// Throws if a non-empty collection has no entry for this direction.
-        /// </summary>
         public static string GetLocalizationBySortDirection(ListSortDirection sortDirection, SortDirectionLocalizationCollection localizationList)
         {
             string resultLocalization = sortDirection.ToString();
 
-            if (localizationList != null && localizationList.Count > 0)
+            if (localizationList != null && localizationList.Any(r => r.Direction == sortDirection))
             {
                 resultLocalization = localizationList
                         .Where(r => r.Direction == sortDirection).FirstOrDefault()
