@@ -4,6 +4,9 @@ using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using System.ServiceModel.DomainServices.Client;
 using System.Windows.Controls;
+#if PART001
+using System.Windows.Controls.Data;
+#endif
 #if PART002 || PART004
 using System.Windows.Data;
 #endif
@@ -36,7 +39,8 @@ namespace SystemWindowsControls.Example
     /// <summary>
     /// Loads a DomainDataSource, places each control of the part chosen with -p:Part=NNN on it,
     /// uses it through its template as a person would, and prints what the source holds after
-    /// each Apply and the field each row shows.
+    /// each Apply and the field each row shows. Part 001 has no control: its helpers are used on
+    /// the source as a control does.
     /// </summary>
     public static class Program
     {
@@ -57,6 +61,26 @@ namespace SystemWindowsControls.Example
             var source = new DomainDataSource { DomainContext = new ShopContext(), QueryName = "GetCustomers" };
             source.Load();
 
+#if PART001
+            source.FilterDescriptors.Add(new FilterDescriptor("City", FilterOperator.StartsWith, "Os"));
+            List<DomainEntityField> fields = Utilities.GetListOfDomainEntityFields(source, new List<string>(), new List<string>(), new DomainEntityFieldCollection());
+            foreach (DomainEntityField field in fields)
+            {
+                Console.WriteLine("Field: {0} shown as '{1}'", field.PropertyPath, field.DisplayName);
+            }
+
+            var items = new List<DataGridFilterItem>();
+            Utilities.GetDDSFilterDescriptorsCopy(source, fields, items);
+            items[0].FilterDescriptor.Value = "Ro";
+            items.Add(new DataGridFilterItem(fields) { FilterDescriptor = new FilterDescriptor("Age", FilterOperator.IsGreaterThan, 35) });
+            Console.WriteLine("Source equals the edited copy: {0}", Utilities.DDSFilterDescriptorsEqual(source, items));
+            Utilities.SetToDDSFilterDescriptorsCopy(source, items);
+            Console.WriteLine("Source equals the copy written back: {0}", Utilities.DDSFilterDescriptorsEqual(source, items));
+            foreach (FilterDescriptor descriptor in source.FilterDescriptors)
+            {
+                Console.WriteLine("  FilterDescriptor: {0} {1} '{2}'", descriptor.PropertyPath, descriptor.Operator, descriptor.Value);
+            }
+#else
             var filter = Place(new DataFilter { DomainDataSource = source });
             DataGrid grid = Host.Find<DataGrid>(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
@@ -83,6 +107,7 @@ namespace SystemWindowsControls.Example
             Host.Click(group, "btnAddGroup");
             Host.Pick(grid, Host.Rows(grid)[0], 0, City);
             Apply(group, grid, source);
+#endif
         }
 
         /// <summary>Builds the control's template and lays it out, as a host's layout pass does.</summary>
