@@ -84,9 +84,6 @@ namespace System.Windows.Controls
         public string PropertyPath { get => (string)GetValue(PropertyPathProperty); set => SetValue(PropertyPathProperty, value); }
     }
 
-    public class FilterDescriptorCollection : DependencyObjectCollection<FilterDescriptor> { }
-    public class SortDescriptorCollection : DependencyObjectCollection<SortDescriptor> { }
-
     /// <summary>The loaded entities and which one is current.</summary>
     public class DomainDataSourceView
     {
@@ -118,8 +115,8 @@ namespace System.Windows.Controls
         public DomainContext DomainContext { get; set; }
         public string QueryName { get; set; }
         public DomainDataSourceView DataView { get; private set; }
-        public FilterDescriptorCollection FilterDescriptors { get; } = new FilterDescriptorCollection();
-        public SortDescriptorCollection SortDescriptors { get; } = new SortDescriptorCollection();
+        public DependencyObjectCollection<FilterDescriptor> FilterDescriptors { get; } = new DependencyObjectCollection<FilterDescriptor>();
+        public DependencyObjectCollection<SortDescriptor> SortDescriptors { get; } = new DependencyObjectCollection<SortDescriptor>();
         public DependencyObjectCollection<GroupDescriptor> GroupDescriptors { get; } = new DependencyObjectCollection<GroupDescriptor>();
 
         /// <summary>Runs the DomainContext's method named QueryName (or QueryName + "Query") and keeps its entities.</summary>

@@ -28,13 +28,6 @@ namespace System.Windows.Data
 
     public class Binding
     {
-        public Binding() { }
-
-        public Binding(string path)
-        {
-            Path = new PropertyPath(path);
-        }
-
         public PropertyPath Path { get; set; }
         public object Source { get; set; }
         public BindingMode Mode { get; set; } = BindingMode.OneWay;

@@ -13,13 +13,12 @@ namespace System.Windows.Controls
 {
     public class ControlTemplate : FrameworkTemplate
     {
-        public Type TargetType { get; set; }
     }
 
     public class Control : FrameworkElement
     {
         public static readonly DependencyProperty TemplateProperty = DependencyProperty.Register("Template", typeof(ControlTemplate), typeof(Control), new PropertyMetadata(null));
-        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true, OnIsEnabledChanged));
+        public static readonly DependencyProperty IsEnabledProperty = DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
         private Dictionary<string, object> templateNames;
         private FrameworkElement templateRoot;
 
@@ -34,8 +33,6 @@ namespace System.Windows.Controls
             get { return (bool)GetValue(IsEnabledProperty); }
             set { SetValue(IsEnabledProperty, value); }
         }
-
-        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
 
         protected object DefaultStyleKey { get; set; }
 
@@ -85,14 +82,7 @@ namespace System.Windows.Controls
         {
             get { return templateRoot == null ? Enumerable.Empty<FrameworkElement>() : new[] { templateRoot }; }
         }
-
-        private static void OnIsEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((Control)d).IsEnabledChanged?.Invoke(d, e);
-        }
     }
-
-    public delegate void DependencyPropertyChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e);
 
     public class ContentControl : Control
     {
@@ -188,14 +178,6 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList RemovedItems { get; }
-        public IList AddedItems { get; }
     }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -254,11 +236,6 @@ namespace System.Windows.Controls
     public static class ToolTipService
     {
         public static readonly DependencyProperty ToolTipProperty = DependencyProperty.Register("ToolTip", typeof(object), typeof(ToolTipService), new PropertyMetadata(null));
-
-        public static object GetToolTip(DependencyObject element)
-        {
-            return element.GetValue(ToolTipProperty);
-        }
 
         public static void SetToolTip(DependencyObject element, object value)
         {
@@ -334,22 +311,15 @@ namespace System.Windows.Controls.Primitives
         }
     }
 
-    /// <summary>Setting SelectedItem or SelectedIndex raises SelectionChanged; a new list clears the selection.</summary>
+    /// <summary>Setting SelectedItem raises SelectionChanged; a new list clears the selection.</summary>
     public class Selector : ItemsControl
     {
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Selector), new PropertyMetadata(OnSelectedItemChanged));
-        public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1, OnSelectedIndexChanged));
 
         public object SelectedItem
         {
             get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
-        }
-
-        public int SelectedIndex
-        {
-            get { return (int)GetValue(SelectedIndexProperty); }
-            set { SetValue(SelectedIndexProperty, value); }
         }
 
         public event SelectionChangedEventHandler SelectionChanged;
@@ -360,33 +330,17 @@ namespace System.Windows.Controls.Primitives
             {
                 SelectedItem = null;
             }
-            else
-            {
-                SelectedIndex = SelectedItem == null ? -1 : ShownItems.IndexOf(SelectedItem);
-            }
         }
 
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var selector = (Selector)d;
-            int index = e.NewValue == null ? -1 : selector.ShownItems.IndexOf(e.NewValue);
-            if (e.NewValue != null && index < 0)
+            if (e.NewValue != null && !selector.ShownItems.Contains(e.NewValue))
             {
                 selector.SelectedItem = e.OldValue;
                 return;
             }
-            selector.SetValue(SelectedIndexProperty, index);
-            selector.SelectionChanged?.Invoke(selector, new SelectionChangedEventArgs(
-                e.OldValue == null ? new List<object>() : new List<object> { e.OldValue },
-                e.NewValue == null ? new List<object>() : new List<object> { e.NewValue }));
-        }
-
-        private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var selector = (Selector)d;
-            int index = (int)e.NewValue;
-            IList<object> items = selector.ShownItems;
-            selector.SelectedItem = index >= 0 && index < items.Count ? items[index] : null;
+            selector.SelectionChanged?.Invoke(selector, new SelectionChangedEventArgs());
         }
     }
 }

@@ -102,7 +102,7 @@ namespace System.Windows.Controls
         }
 
         /// <summary>Ends the edit in progress; the editing element has already written through its bindings. As in Silverlight, the cell's display element is then built anew.</summary>
-        public bool CommitEdit()
+        public void CommitEdit()
         {
             if (editingItem != null && cells.TryGetValue(editingItem, out var row))
             {
@@ -111,7 +111,6 @@ namespace System.Windows.Controls
             editingItem = null;
             editingColumn = null;
             editingElement = null;
-            return true;
         }
 
         internal FrameworkElement GetCell(DataGridColumn column, object dataItem)
@@ -189,8 +188,7 @@ namespace System.Windows.Controls
             {
                 CommitEdit();
             }
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                e.OldItems ?? new List<object>(), e.NewItems ?? new List<object>()));
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
         }
 
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -217,13 +215,12 @@ namespace System.Windows.Controls
                 grid.SelectedItem = e.OldValue;
                 return;
             }
-            var removed = grid.selectedItems.ToList();
             grid.Select(e.NewValue == null ? new List<object>() : new List<object> { e.NewValue });
             grid.selecting = true;
             grid.SetValue(SelectedIndexProperty, e.NewValue == null ? -1 : grid.rows.IndexOf(e.NewValue));
             grid.selecting = false;
             grid.CommitEdit();
-            grid.SelectionChanged?.Invoke(grid, new SelectionChangedEventArgs(removed, new List<object>(grid.selectedItems)));
+            grid.SelectionChanged?.Invoke(grid, new SelectionChangedEventArgs());
         }
 
         private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

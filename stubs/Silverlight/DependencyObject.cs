@@ -24,13 +24,11 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+        internal DependencyPropertyChangedEventArgs(object oldValue, object newValue)
         {
-            Property = property;
             OldValue = oldValue;
             NewValue = newValue;
         }
-        public DependencyProperty Property { get; }
         public object OldValue { get; }
         public object NewValue { get; }
     }
@@ -40,17 +38,13 @@ namespace System.Windows
         private static readonly Dictionary<Type, Dictionary<string, DependencyProperty>> registered = new Dictionary<Type, Dictionary<string, DependencyProperty>>();
         private readonly PropertyMetadata metadata;
 
-        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
+        private DependencyProperty(Type propertyType, PropertyMetadata metadata)
         {
-            Name = name;
             PropertyType = propertyType;
-            OwnerType = ownerType;
             this.metadata = metadata;
         }
 
-        internal string Name { get; }
         internal Type PropertyType { get; }
-        internal Type OwnerType { get; }
         internal PropertyChangedCallback Callback => metadata?.PropertyChangedCallback;
 
         internal object DefaultValue =>
@@ -58,7 +52,7 @@ namespace System.Windows
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            var property = new DependencyProperty(name, propertyType, ownerType, typeMetadata);
+            var property = new DependencyProperty(propertyType, typeMetadata);
             lock (registered)
             {
                 if (!registered.TryGetValue(ownerType, out var byName))
@@ -133,7 +127,7 @@ namespace System.Windows
 
         internal void OnValueChanged(DependencyProperty dp, object oldValue, object newValue)
         {
-            dp.Callback?.Invoke(this, new DependencyPropertyChangedEventArgs(dp, oldValue, newValue));
+            dp.Callback?.Invoke(this, new DependencyPropertyChangedEventArgs(oldValue, newValue));
             ValueChanged?.Invoke(dp);
         }
 
@@ -158,50 +152,20 @@ namespace System.Windows
     }
 
     /// <summary>A dependency object that is also an observable list.</summary>
-    public class DependencyObjectCollection<T> : DependencyObject, IList<T>, INotifyCollectionChanged
+    public class DependencyObjectCollection<T> : DependencyObject, IEnumerable<T>, INotifyCollectionChanged
     {
         private readonly List<T> items = new List<T>();
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
-        public T this[int index]
-        {
-            get => items[index];
-            set
-            {
-                T old = items[index];
-                items[index] = value;
-                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
-            }
-        }
+        public T this[int index] => items[index];
 
         public int Count => items.Count;
-        public bool IsReadOnly => false;
 
-        public void Add(T item) => Insert(items.Count, item);
-
-        public void Insert(int index, T item)
+        public void Add(T item)
         {
-            items.Insert(index, item);
-            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
-        }
-
-        public bool Remove(T item)
-        {
-            int index = items.IndexOf(item);
-            if (index < 0)
-            {
-                return false;
-            }
-            RemoveAt(index);
-            return true;
-        }
-
-        public void RemoveAt(int index)
-        {
-            T item = items[index];
-            items.RemoveAt(index);
-            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            items.Add(item);
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, items.Count - 1));
         }
 
         public void Clear()
@@ -210,9 +174,6 @@ namespace System.Windows
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
-        public bool Contains(T item) => items.Contains(item);
-        public int IndexOf(T item) => items.IndexOf(item);
-        public void CopyTo(T[] array, int arrayIndex) => items.CopyTo(array, arrayIndex);
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }

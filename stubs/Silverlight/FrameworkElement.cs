@@ -1,5 +1,7 @@
 // Stand-in for the Silverlight runtime's element tree (System.Windows): names, DataContext
-// inheritance, resources, styles and templates read from XAML, routed events, MessageBox.
+// inheritance, resources, styles and templates read from XAML, LayoutUpdated raised down the
+// tree, VisualTreeHelper's walk of it, events raised by their own element only (nothing routes
+// them), MessageBox.
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -133,7 +135,6 @@ namespace System.Windows
         public ResourceDictionary Resources
         {
             get { return resources ?? (resources = new ResourceDictionary()); }
-            set { resources = value; }
         }
 
         public event EventHandler LayoutUpdated;

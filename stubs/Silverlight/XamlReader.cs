@@ -1,13 +1,12 @@
 // Stand-in for Silverlight's XAML loader: reads Themes/generic.xaml of a control's assembly and
 // builds elements from it (x:Name, x:Key, property elements, {Binding}, {StaticResource},
-// {TemplateBinding}, templates kept to be built later).
+// templates kept to be built later).
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Xml.Linq;
@@ -17,7 +16,7 @@ namespace System.Windows
     internal static class XamlReader
     {
         private const string XamlNamespace = "http://schemas.microsoft.com/winfx/2006/xaml";
-        private static readonly string[] PresentationNamespaces = { "System.Windows", "System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows.Data" };
+        private static readonly string[] PresentationNamespaces = { "System.Windows", "System.Windows.Controls" };
         private static readonly Dictionary<Assembly, ResourceDictionary> generic = new Dictionary<Assembly, ResourceDictionary>();
 
         private sealed class Context
@@ -96,7 +95,7 @@ namespace System.Windows
                     context.Names[attribute.Value] = instance;
                     (instance as DependencyObject)?.SetValue(FrameworkElement.NameProperty, attribute.Value);
                 }
-                else if (!(instance is Style && name == "TargetType") && !(instance is FrameworkTemplate && name != "TargetType"))
+                else if (!(instance is Style && name == "TargetType") && !(instance is FrameworkTemplate))
                 {
                     SetMember(element, instance, name, attribute.Value, context);
                 }
@@ -107,10 +106,6 @@ namespace System.Windows
             }
             if (instance is FrameworkTemplate)
             {
-                if (instance is ControlTemplate controlTemplate && element.Attribute("TargetType") != null)
-                {
-                    controlTemplate.TargetType = ResolveType(element, (string)element.Attribute("TargetType"));
-                }
                 return instance;
             }
             foreach (XElement child in element.Elements().Where(e => e != resourcesElement))
@@ -139,11 +134,7 @@ namespace System.Windows
             foreach (XElement child in children)
             {
                 object value = Create(child, context, out object key);
-                if (instance is Setter setter && propertyName == "Value")
-                {
-                    setter.Value = value;
-                }
-                else if (property.CanWrite && property.PropertyType.IsInstanceOfType(value))
+                if (property.CanWrite && property.PropertyType.IsInstanceOfType(value))
                 {
                     property.SetValue(instance, value);
                 }
@@ -170,14 +161,7 @@ namespace System.Windows
         {
             if (instance is Setter setter)
             {
-                if (name == "Property")
-                {
-                    setter.Property = DependencyProperty.Find(context.StyleTargetType, text);
-                }
-                else
-                {
-                    setter.Value = Evaluate(element, text, setter.Property?.PropertyType ?? typeof(object), context);
-                }
+                setter.Property = DependencyProperty.Find(context.StyleTargetType, text);
                 return;
             }
             DependencyProperty dp;
@@ -269,10 +253,6 @@ namespace System.Windows
             if (plain == typeof(Type))
             {
                 return ResolveType(element, text);
-            }
-            if (plain.IsEnum)
-            {
-                return Enum.Parse(plain, text);
             }
             if (plain == typeof(object) || plain == typeof(string) || !typeof(IConvertible).IsAssignableFrom(plain))
             {

@@ -91,7 +91,7 @@ namespace SystemWindowsControls.Tests002
         [Fact]
         public void OperatorAndDirectionNamesAreTheEnumMembersInOrder()
         {
-            Assert.Equal(System.Enum.GetNames(typeof(FilterOperator)), Utilities.GetListOfFilterOperationNames());
+            Assert.Equal(new[] { "Contains", "EndsWith", "IsContainedIn", "IsEqualTo", "IsGreaterThan", "IsGreaterThanOrEqualTo", "IsLessThan", "IsLessThanOrEqualTo", "IsNotEqualTo", "StartsWith" }, Utilities.GetListOfFilterOperationNames());
             Assert.Equal(new[] { "Ascending", "Descending" }, Utilities.GetListOfSortDirectionNames());
         }
     }

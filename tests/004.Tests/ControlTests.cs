@@ -92,10 +92,11 @@ namespace SystemWindowsControls.Tests004
             Host.Click(filter, "btnAddFilter");
             Host.Click(filter, "btnAddFilter");
 
-            grid.SelectedItem = source.FilterDescriptors[1];
+            var deleted = source.FilterDescriptors[1];
+            grid.SelectedItem = deleted;
             Host.Click(filter, "btnDeleteFilter");
             Assert.Equal(2, Host.Rows(grid).Count);
-            Assert.DoesNotContain(grid.SelectedItem, source.FilterDescriptors);
+            Assert.DoesNotContain(deleted, source.FilterDescriptors);
 
             Host.Click(filter, "btnClearFilter");
             Assert.Empty(Host.Rows(grid));

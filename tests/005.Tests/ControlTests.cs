@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using SystemWindowsControls.Example;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace SystemWindowsControls.Tests005
 {
     public class Customer : Entity

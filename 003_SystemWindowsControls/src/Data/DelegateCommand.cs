@@ -37,7 +37,7 @@ namespace System.Windows.Controls.Data
         /// <returns><c>true</c> if the command can run; otherwise, <c>false</c>.</returns>
         public bool CanExecute(object parameter)
         {
-            bool canExecute = canExecuteFunc == null || canExecuteFunc((T)parameter);
+            bool canExecute = canExecuteFunc((T)parameter);
             if (lastCanExecute != canExecute)
             {
                 lastCanExecute = canExecute;
