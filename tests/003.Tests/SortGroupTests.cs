@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Controls.Data;
 using SystemWindowsControls.Example;
 using Xunit;
 using static SystemWindowsControls.Tests003.Fixture;
@@ -105,7 +106,7 @@ namespace SystemWindowsControls.Tests003
             var raised = new List<string>();
             bool allow = false;
             dynamic events = control;
-            events.OnCanCancel += (System.Windows.Controls.Data.CanCancelEventHandler)((s, e) => allow);
+            events.OnCanCancel += (CanCancelEventHandler)((s, e) => allow);
             events.OnApplyButtonBeforeClick += (EventHandler)((s, e) => raised.Add("apply before"));
             events.OnApplyButtonAfterClick += (EventHandler)((s, e) => raised.Add("apply after"));
             events.OnCancelButtonBeforeClick += (EventHandler)((s, e) => raised.Add("cancel before"));
