@@ -88,11 +88,11 @@ namespace System.Windows.Controls
         {
             get
             {
-                // NOTE: ListOfPropertyPathNames is initialized only once
+                // NOTE: ListOfPropertyPathNames is initialized once per DomainDataSource
                 if (_ListOfPropertyPathNames == null)
                 {
                     // The list is built from the DomainDataSource on the first read and then
-                    // cached. Setting a different DomainDataSource later does not rebuild it.
+                    // cached until a different DomainDataSource is set.
                     _ListOfPropertyPathNames = Utilities.GetListOfPropertyPathNames(DomainDataSource);
                 }
                 return _ListOfPropertyPathNames;
@@ -524,8 +524,9 @@ namespace System.Windows.Controls
                 return;
             }
 
-            // Work on a copy of the FilterDescriptors of the new DomainDataSource
-            dataFilterRef.FilterDescriptors = Utilities.GetCopyFilterDescriptors(dataFilterRef.DomainDataSource.FilterDescriptors);
+            // Work on a copy of the FilterDescriptors of the new DomainDataSource; the field list is read from it again
+            dataFilterRef._ListOfPropertyPathNames = null;
+            dataFilterRef.FilterDescriptors = Utilities.GetCopyFilterDescriptors(dataFilterRef.DomainDataSource == null ? null : dataFilterRef.DomainDataSource.FilterDescriptors);
         }
 
         /// <summary>
@@ -982,10 +983,10 @@ namespace System.Windows.Controls
         {
             // ** OnDataGridFilterPreparingCellForEdit - DataGrid.PreparingCellForEdit - Event Handler
 
-            // Get Column's display order
-            switch (e.Column.DisplayIndex)
+            // Get Column's order in the template
+            switch (dgFilter.Columns.IndexOf(e.Column))
             {
-                // Columns are matched by their display position, not by name. Column 0 edits the
+                // Columns are matched by their position in the template, not by name. Column 0 edits the
                 // field name and column 1 edits the operator, so reordering the template's columns
                 // changes which list each combo box gets.
                 case 0:

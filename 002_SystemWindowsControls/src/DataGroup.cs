@@ -192,9 +192,8 @@ namespace System.Windows.Controls
         {
             get
             {
-                // The list is built on first read and then kept. Nothing in this class resets it,
-                // so a DomainDataSource assigned later still sees the list built from the earlier
-                // one.
+                // The list is built on first read and then kept until a different DomainDataSource
+                // is assigned.
                 if (this._ListOfPropertyPathNames == null)
                 {
                     this._ListOfPropertyPathNames = Utilities.GetListOfPropertyPathNames(this.DomainDataSource);
@@ -562,8 +561,9 @@ namespace System.Windows.Controls
 
             // Copies the data source's current grouping into this control's own collection. The
             // grid then edits that working copy, and the data source only changes when Apply
-            // copies it back.
-            Utilities.SetCopyGroupDescriptors(ctrl.DomainDataSource.GroupDescriptors, ctrl.GroupDescriptors);
+            // copies it back. The field list is read from the new data source again.
+            ctrl._ListOfPropertyPathNames = null;
+            Utilities.SetCopyGroupDescriptors(ctrl.DomainDataSource == null ? null : ctrl.DomainDataSource.GroupDescriptors, ctrl.GroupDescriptors);
         }
 
         /// <summary>
@@ -788,9 +788,9 @@ namespace System.Windows.Controls
         /// <param name="e">An object that represents the DataGridCell that was prepared.</param>
         private void OnDataGridGroupPreparingCellForEdit(object sender, DataGridPreparingCellForEditEventArgs e)
         {
-            // DisplayIndex is the column's current visual position, not the order it was declared
-            // in. If the user reorders columns, a different column gets this treatment.
-            int columnIndex = e.Column.DisplayIndex;
+            // The column's position as declared in the template, which stays the same when the
+            // user reorders columns.
+            int columnIndex = this.dgGroup.Columns.IndexOf(e.Column);
 
             if (columnIndex != 0)
             {

@@ -83,8 +83,8 @@ namespace System.Windows.Controls
             {
                 if (_ListOfPropertyPathNames == null)
                 {
-                    // Computed once and cached; the list is not rebuilt when DomainDataSource
-                    // changes later, and a null result is retried on the next read.
+                    // Computed once and cached until DomainDataSource changes; a null result is
+                    // retried on the next read.
                     _ListOfPropertyPathNames = Data.Utilities.GetListOfPropertyPathNames(this.DomainDataSource);
                 }
                 return _ListOfPropertyPathNames;
@@ -339,8 +339,9 @@ namespace System.Windows.Controls
             DataSort instance = d as DataSort;
             if (instance == null) return;
 
-            // Sorts
-            Data.Utilities.SetCopySortDescriptors(instance.DomainDataSource.SortDescriptors, instance.SortDescriptors);
+            // Sorts; the field list is read from the new DomainDataSource again
+            instance._ListOfPropertyPathNames = null;
+            Data.Utilities.SetCopySortDescriptors(instance.DomainDataSource == null ? null : instance.DomainDataSource.SortDescriptors, instance.SortDescriptors);
         }
 
         #endregion
@@ -515,9 +516,9 @@ namespace System.Windows.Controls
         // DataGrid Sort PreparingCellForEdit
         private void OnDataGridSortPreparingCellForEdit(object sender, DataGridPreparingCellForEditEventArgs e)
         {
-            // Columns are identified by display position, not by the named column parts, so
-            // reordering columns in the template changes which list each editor receives.
-            switch (e.Column.DisplayIndex)
+            // Columns are identified by their position in the template, not by the named column
+            // parts, so reordering columns in the template changes which list each editor receives.
+            switch (dgSort.Columns.IndexOf(e.Column))
             {
                 // Sort Property Path
                 case 0:

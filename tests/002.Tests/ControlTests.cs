@@ -58,6 +58,25 @@ namespace SystemWindowsControls.Tests002
         }
 
         [Fact]
+        public void ClearingTheSourceEmptiesEachWorkingCopy()
+        {
+            var source = Source();
+            source.FilterDescriptors.Add(new FilterDescriptor("Age", FilterOperator.IsGreaterThan, "18"));
+            source.SortDescriptors.Add(new SortDescriptor("City", SortDirection.Descending));
+            source.GroupDescriptors.Add(new GroupDescriptor("City"));
+            var filter = new DataFilter { DomainDataSource = source };
+            var sort = new DataSort { DomainDataSource = source };
+            var group = new DataGroup { DomainDataSource = source };
+
+            filter.DomainDataSource = null;
+            sort.DomainDataSource = null;
+            group.DomainDataSource = null;
+            Assert.Empty(filter.FilterDescriptors);
+            Assert.Empty(sort.SortDescriptors);
+            Assert.Empty(group.GroupDescriptors);
+        }
+
+        [Fact]
         public void FilterAddEditApply()
         {
             var source = Source();
