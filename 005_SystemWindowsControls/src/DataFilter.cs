@@ -32,6 +32,8 @@ namespace System.Windows.Controls
             DefaultStyleKey = typeof (DataFilter);
 
             dataGridFilterItems = new List<DataGridFilterItem>();
+            // Each control gets a field collection of its own instead of the metadata's shared default.
+            SetValue(DomainEntityFieldCollectionProperty, new DomainEntityFieldCollection());
         }
 
         #endregion
@@ -88,8 +90,8 @@ namespace System.Windows.Controls
         #region DomainEntityFieldCollectionProperty
 
         /// <summary>
-        /// The default instance is created once for the property's metadata. Every DataFilter that
-        /// keeps the default therefore shares that same collection.
+        /// The metadata's default instance is shared; the constructor gives each DataFilter a
+        /// collection of its own.
         /// </summary>
         public static readonly DependencyProperty DomainEntityFieldCollectionProperty =
             DependencyProperty.Register("DomainEntityFieldCollection", typeof (DomainEntityFieldCollection),
@@ -777,11 +779,11 @@ namespace System.Windows.Controls
                     if (element.GetType() == typeof(ComboBox))
                     {
                         var cbxFilterOperator = e.EditingElement as ComboBox;
-                        // The operators offered depend on the selected row's FieldType. This line
-                        // reads dgSelectedItem before the null checks below.
-                        var listOfFilterOperationName = Utilities.GetListOfFilterOperatorNames(FilterOperatorLocalizationCollection, FilterOperatorWithEntityFieldTypes.GetFilterOperatorListByFieldType(dgSelectedItem.FieldType));
-                        if (cbxFilterOperator == null)
+                        // The operators offered depend on the selected row's FieldType, so there
+                        // are none to offer without a selected row.
+                        if (cbxFilterOperator == null || dgSelectedItem == null)
                             break;
+                        var listOfFilterOperationName = Utilities.GetListOfFilterOperatorNames(FilterOperatorLocalizationCollection, FilterOperatorWithEntityFieldTypes.GetFilterOperatorListByFieldType(dgSelectedItem.FieldType));
 
                         // Detached while the list and selection are loaded, so that setting the
                         // current operator does not echo back into the descriptor.

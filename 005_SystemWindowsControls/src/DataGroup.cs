@@ -637,6 +637,8 @@ namespace System.Windows.Controls
             // The working list of group rows is created here. It is edited by the buttons and only
             // copied to the DomainDataSource on Apply.
             this.dataGridGroupItems = new List<DataGridGroupItem>();
+            // Each control gets a field collection of its own instead of the metadata's shared default.
+            this.SetValue(DomainEntityFieldCollectionProperty, new DomainEntityFieldCollection());
         }
         #endregion
 

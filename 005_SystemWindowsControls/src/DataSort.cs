@@ -675,6 +675,9 @@ namespace System.Windows.Controls
             // The row list is created here and never replaced, so the grid binding and the
             // data-source copy helpers always share one instance.
             dataGridSortItems = new List<DataGridSortItem>();
+
+            // Each control gets a field collection of its own instead of the metadata's shared default.
+            this.SetValue(DomainEntityFieldCollectionProperty, new DomainEntityFieldCollection());
         }
         #endregion Constructors
 

@@ -62,8 +62,21 @@ namespace SystemWindowsControls.Tests005
         [Fact]
         public void FieldsOfferedByDisplayNameAndNarrowedByTheLists()
         {
+            // Fields a host adds to one control's own collection show in no other control.
+            new DataFilter().DomainEntityFieldCollection.Add(new DomainEntityField { PropertyPath = "Age", DisplayName = "Years" });
+            new DataSort().DomainEntityFieldCollection.Add(new DomainEntityField { PropertyPath = "Age", DisplayName = "Years" });
+            new DataGroup().DomainEntityFieldCollection.Add(new DomainEntityField { PropertyPath = "Age", DisplayName = "Years" });
+            var plain = new DataFilter { DomainDataSource = Source() };
+            DataGrid grid = Placed(plain, "dgFilter");
+            Host.Click(plain, "btnAddFilter");
+            Assert.Equal(new[] { "Age|IsEqualTo|0" }, Shown(grid));
+            var group = new DataGroup { DomainDataSource = Source() };
+            grid = Placed(group, "dgGroup");
+            Host.Click(group, "btnAddGroup");
+            Assert.Equal(new[] { "Age" }, Shown(grid));
+
             var filter = new DataFilter { DomainEntityFieldCollection = Fields(), DomainDataSource = Source() };
-            DataGrid grid = Placed(filter, "dgFilter");
+            grid = Placed(filter, "dgFilter");
             Host.Click(filter, "btnAddFilter");
             Assert.Equal(new[] { "Years", "Customer name", "Place", "Joined" }, Host.Offered(grid, Host.Rows(grid)[0], 0));
 
