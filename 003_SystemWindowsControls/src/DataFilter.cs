@@ -82,6 +82,9 @@ namespace System.Windows.Controls
             deleteCmd = new Data.DelegateCommand<object>(this.DeleteFilterItem, this.CanDeleteFilterItem);
             clearCmd = new Data.DelegateCommand<object>(this.ClearFilterItem, this.CanClearFilterItem);
             deleteRowCmd = new Data.DelegateCommand<object>(this.DeleteRowFilterItem, this.CanDeleteRowFilterItem);
+
+            // Own field collection, so fields added to it are not shared with other instances
+            SetValue(DomainEntityFieldCollectionProperty, new DomainEntityFieldCollection());
         }
 
         // Properties
@@ -626,7 +629,7 @@ namespace System.Windows.Controls
         /// ListenFilterDescriptorsChanges DependencyProperty. 
         /// </summary>
         public static readonly DependencyProperty ListenFilterDescriptorsChangesProperty =
-                DependencyProperty.Register("ListenFilterDescriptorsChangesProperty", typeof(bool), typeof(DataFilter),
+                DependencyProperty.Register("ListenFilterDescriptorsChanges", typeof(bool), typeof(DataFilter),
                                             new PropertyMetadata(false, OnListenFilterDescriptorsChangesPropertyChanged));
 
         private static void OnListenFilterDescriptorsChangesPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -1489,9 +1492,7 @@ namespace System.Windows.Controls
                 {
                     DomainDataSource.IsEnabled = false;
                     // The grid is rebuilt from what the data source now holds, so any change the
-                    // after-click handler made to the descriptors shows up in the rows. This
-                    // passes ListOfDomainEntityFields while RefreshFilterItems passes
-                    // DomainEntityFieldCollection.
+                    // after-click handler made to the descriptors shows up in the rows.
                     Data.Utilities.GetDDSFilterDescriptorsCopy(DomainDataSource, ListOfDomainEntityFields, dataGridFilterItems);
                     DomainDataSource.IsEnabled = true;
                     

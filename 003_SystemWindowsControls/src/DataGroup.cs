@@ -345,7 +345,7 @@ namespace System.Windows.Controls
         }
 
         public static readonly DependencyProperty ListenGroupDescriptorsChangesProperty =
-            DependencyProperty.Register("ListenGroupDescriptorsChangesProperty", typeof(bool), typeof(DataGroup), new PropertyMetadata(false, OnListenGroupDescriptorsChangesPropertyChanged));
+            DependencyProperty.Register("ListenGroupDescriptorsChanges", typeof(bool), typeof(DataGroup), new PropertyMetadata(false, OnListenGroupDescriptorsChangesPropertyChanged));
 
         
         [DefaultValue(false)]
@@ -446,6 +446,8 @@ namespace System.Windows.Controls
                                                     CanClearGroupItem);
             deleteRowCmd = new DelegateCommand<object>(DeleteRowGroupItem,
                                                        CanDeleteRowGroupItem);
+            // own field collection, so fields added to it are not shared with other instances
+            SetValue(DomainEntityFieldCollectionProperty, new DomainEntityFieldCollection());
         }
 
         public override void OnApplyTemplate()

@@ -185,12 +185,11 @@ namespace System.Windows.Controls
 				new PropertyMetadata(OnDomainDataSourcePropertyChanged));
 
 		/// <summary>
-		/// The registered name ends in "Property", unlike the CLR property
-		/// ListenSortDescriptorsChanges.
+		/// The DependencyProperty for <seealso cref="ListenSortDescriptorsChanges"/>
 		/// </summary>
 		public static readonly DependencyProperty ListenSortDescriptorsChangesProperty =
 			DependencyProperty.Register(
-				"ListenSortDescriptorsChangesProperty",
+				"ListenSortDescriptorsChanges",
 				typeof(bool),
 				typeof(DataSort),
 				new PropertyMetadata(false, OnListenSortDescriptorsChangesPropertyChanged));
@@ -460,6 +459,8 @@ namespace System.Windows.Controls
 			deleteCmd				= new DelegateCommand<object>(DeleteSortItem, CanDeleteSortItem);
 			clearCmd				= new DelegateCommand<object>(ClearSortItem, CanClearSortItem);
 			deleteRowCmd			= new DelegateCommand<object>(DeleteRowSortItem, CanDeleteRowSortItem);
+			// Own field collection, so fields added to it are not shared with other instances
+			SetValue(DomainEntityFieldCollectionProperty, new DomainEntityFieldCollection());
 		}
 		#endregion
 
@@ -833,7 +834,8 @@ namespace System.Windows.Controls
 		/// The field list is built lazily on the first layout pass after a DomainDataSource is
 		/// available, because the source may still be unset when the template is applied. Once the
 		/// list is set it is not rebuilt here, so later changes to IncludeFieldList or
-		/// ExcludeFieldList take effect only through a change of DomainEntityFieldCollection.
+		/// ExcludeFieldList take effect only through a change of DomainEntityFieldCollection or
+		/// DomainDataSource.
 		/// </summary>
 		private void OnDataSortLayoutUpdated(Object sender, EventArgs e)
 		{

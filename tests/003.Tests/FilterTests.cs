@@ -23,6 +23,8 @@ namespace SystemWindowsControls.Tests003
         [Fact]
         public void FieldsComeFromTheQueryEntity()
         {
+            // Fields another filter is given in markup stay its own.
+            new DataFilter().DomainEntityFieldCollection.Add(new DomainEntityField { PropertyPath = "Age", DisplayName = "Years" });
             Filter(Source(), out DataGrid grid, 1);
             var box = Host.Edit<ComboBox>(grid, Host.Rows(grid)[0], 0);
             var fields = box.ItemsSource.Cast<DomainEntityField>().ToList();

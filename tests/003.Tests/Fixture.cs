@@ -34,6 +34,11 @@ namespace SystemWindowsControls.Tests003
         {
             return new EntityQuery<Customer>(new List<Customer> { new Customer { Name = "Ann", Age = 30 } });
         }
+
+        public EntityQuery<Region> GetRegionsQuery()
+        {
+            return new EntityQuery<Region>(new List<Region> { new Region { Code = "N" } });
+        }
     }
 
     internal static class Fixture

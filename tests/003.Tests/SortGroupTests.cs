@@ -27,6 +27,7 @@ namespace SystemWindowsControls.Tests003
         public void SortAddEditApplyCancel()
         {
             var source = Source();
+            new DataSort().DomainEntityFieldCollection.Add(new DomainEntityField { PropertyPath = "Name", DisplayName = "Client" });
             var sort = Placed(new DataSort { DomainDataSource = source }, "Sort", out DataGrid grid, 0);
             Assert.Equal(new[] { false, false, false, false }, Buttons(sort, "Sort"));
             Host.Click(sort, "btnAddSort");
@@ -52,6 +53,7 @@ namespace SystemWindowsControls.Tests003
         public void GroupAddEditApplyCancel()
         {
             var source = Source();
+            new DataGroup().DomainEntityFieldCollection.Add(new DomainEntityField { PropertyPath = "Age", DisplayName = "Years" });
             var group = Placed(new DataGroup { DomainDataSource = source }, "Group", out DataGrid grid, 0);
             Assert.Equal(new[] { false, false, false, false }, Buttons(group, "Group"));
             Host.Click(group, "btnAddGroup");
@@ -69,6 +71,10 @@ namespace SystemWindowsControls.Tests003
             Host.Click(group, "btnCancel");
             Assert.Equal("Area.Code", Host.Cell(grid, Assert.Single(Host.Rows(grid)), 0));
             Assert.False(Buttons(group, "Group")[0]);
+
+            group.DomainDataSource = Source("GetRegions");
+            Host.Click(group, "btnAddGroup");
+            Assert.Equal("Code", Host.Cell(grid, Assert.Single(Host.Rows(grid)), 0));
         }
 
         [Theory, InlineData("Sort"), InlineData("Group")]
