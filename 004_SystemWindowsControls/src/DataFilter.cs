@@ -52,6 +52,11 @@ namespace System.Windows.Controls
         private DataGridColumn _dgcFilterPropertyPath;
         private DataGridColumn _dgcFilterOperation;
         private DataGridColumn _dgcFilterValue;
+        /// <summary>
+        /// Copies of the filters the source held when it was set or last applied; CancelFilters
+        /// puts them back.
+        /// </summary>
+        private IList<FilterDescriptor> _filterDescriptorsCopy = new List<FilterDescriptor>();
 
         public static readonly DependencyProperty ButtonAddFilterTooltipProperty = DependencyProperty.Register("ButtonAddFilterTooltip", typeof(string), typeof(DataFilter), new PropertyMetadata(DATAFILTER_DefaultButtonAddFilterTooltip, new PropertyChangedCallback(OnButtonAddFilterTooltipPropertyChanged)));
         public static readonly DependencyProperty ButtonDeleteFilterTooltipProperty = DependencyProperty.Register("ButtonDeleteFilterTooltip", typeof(string), typeof(DataFilter), new PropertyMetadata(DATAFILTER_DefaultButtonDeleteFilterTooltip, new PropertyChangedCallback(OnButtonDeleteFilterTooltipPropertyChanged)));
@@ -486,6 +491,10 @@ namespace System.Windows.Controls
             {
                 return;
             }
+            if (dataFilterControl.DomainDataSource != null)
+            {
+                dataFilterControl._filterDescriptorsCopy = (dataFilterControl.DomainDataSource.FilterDescriptors ?? new FilterDescriptorCollection()).Select((item) => new FilterDescriptor(item.PropertyPath, item.Operator, item.Value)).ToList();
+            }
         }
 
         private static void OnFilterPropertyPathHeaderPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -637,13 +646,11 @@ namespace System.Windows.Controls
 
         void OnButtonApplyClick(object sender, RoutedEventArgs e)
         {
-            System.Windows.MessageBox.Show(String.Format("{0} Clicked", (sender as ButtonBase).Name));
             ApplyFilters();
         }
 
         void OnButtonCancelClick(object sender, RoutedEventArgs e)
         {
-            System.Windows.MessageBox.Show(String.Format("{0} Clicked", (sender as ButtonBase).Name));
             CancelFilters();
         }
 
@@ -780,25 +787,31 @@ namespace System.Windows.Controls
 
         /// <summary>
         /// Re-enabling the source lets it load again with whatever descriptors are present at that
-        /// point.
+        /// point; copies of them are kept for a later Cancel.
         /// </summary>
         private bool ApplyFilters()
         {
             if (this.DomainDataSource != null)
             {
+                _filterDescriptorsCopy = (this.DomainDataSource.FilterDescriptors ?? new FilterDescriptorCollection()).Select((item) => new FilterDescriptor(item.PropertyPath, item.Operator, item.Value)).ToList();
                 this.DomainDataSource.IsEnabled = true;
             }
             return (false);
         }
 
         /// <summary>
-        /// Like ApplyFilters, this only turns the source back on; the rows are left in the
-        /// collection as they are.
+        /// Puts back, as new copies, the filters the source held when it was set or last applied,
+        /// and then turns the source back on.
         /// </summary>
         private bool CancelFilters()
         {
             if (this.DomainDataSource != null)
             {
+                ClearFilterItem();
+                foreach (FilterDescriptor item in _filterDescriptorsCopy)
+                {
+                    this.DomainDataSource.FilterDescriptors.Add(new FilterDescriptor(item.PropertyPath, item.Operator, item.Value));
+                }
                 this.DomainDataSource.IsEnabled = true;
             }
             return (false);

@@ -135,6 +135,12 @@ namespace System.Windows.Controls
         /// UI template part: Data Grid Group Column Property Path.
         /// </summary>
         private DataGridColumn _dgcGroupPropertyPath;
+
+        /// <summary>
+        /// Copies of the groups the source held when it was set or last applied; CancelFilters
+        /// puts them back.
+        /// </summary>
+        private IList<GroupDescriptor> _groupDescriptorsCopy = new List<GroupDescriptor>();
         #endregion
 
         #region DependencyProperties: ButtonAddGroupTooltipProperty, ButtonDeleteGroupTooltipProperty, ButtonClearGroupTooltipProperty, ButtonApplyTooltipProperty, ButtonCancelTooltipProperty, ButtonApplyContentProperty, ButtonCancelContentProperty, DomainDataSourceProperty, GroupPropertyPathHeaderProperty
@@ -690,7 +696,6 @@ namespace System.Windows.Controls
         /// </param>
         private void OnButtonApplyClick(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show(string.Format("{0} Clicked", (sender as ButtonBase).Name));
             ApplyFilters();
         }
 
@@ -705,7 +710,6 @@ namespace System.Windows.Controls
         /// </param>
         private void OnButtonCancelClick(object sender, RoutedEventArgs e)
         {               
-            MessageBox.Show(string.Format("{0} Clicked", (sender as ButtonBase).Name));
             CancelFilters();
         }
 
@@ -929,6 +933,11 @@ namespace System.Windows.Controls
             {
                 return;
             }
+
+            if (dataGroup.DomainDataSource != null)
+            {
+                dataGroup._groupDescriptorsCopy = dataGroup.DomainDataSource.GroupDescriptors.Select(item => new GroupDescriptor((string)item.PropertyPath.Value)).ToList();
+            }
         }
 
         /// <summary>
@@ -992,9 +1001,8 @@ namespace System.Windows.Controls
         /// <returns>Whether the group item was cleared.</returns>
         private bool ClearGroupItem()
         {
-            // The whole collection is cleared only when a grid row is also selected, even though
-            // the selected row plays no part in the clearing.
-            if (DomainDataSource != null && DomainDataSource.GroupDescriptors != null && DomainDataSource.GroupDescriptors.Count > 0 && _dgGroup.SelectedItem != null)
+            // The whole collection is cleared, whichever grid row is selected.
+            if (DomainDataSource != null && DomainDataSource.GroupDescriptors != null && DomainDataSource.GroupDescriptors.Count > 0)
             {
                 // Items are removed one at a time from the front until the collection is empty, so
                 // each removal raises its own collection change.
@@ -1016,8 +1024,9 @@ namespace System.Windows.Controls
         {
             if (DomainDataSource != null)
             {
-                // Apply only turns the data source on; the group descriptors already sit in the
-                // bound collection.
+                // The group descriptors already sit in the bound collection; copies of them are
+                // kept for a later Cancel, and the data source is turned on.
+                _groupDescriptorsCopy = DomainDataSource.GroupDescriptors.Select(item => new GroupDescriptor((string)item.PropertyPath.Value)).ToList();
                 DomainDataSource.IsEnabled = true;
             }
 
@@ -1034,8 +1043,14 @@ namespace System.Windows.Controls
         {
             if (DomainDataSource != null)
             {
-                // Cancel also sets IsEnabled to true and does not undo changes to the group
-                // descriptors.
+                // Cancel puts back, as new copies, the group descriptors the source held when it
+                // was set or last applied, and then sets IsEnabled to true.
+                ClearGroupItem();
+                foreach (GroupDescriptor item in _groupDescriptorsCopy)
+                {
+                    DomainDataSource.GroupDescriptors.Add(new GroupDescriptor((string)item.PropertyPath.Value));
+                }
+
                 DomainDataSource.IsEnabled = true;
             }
 

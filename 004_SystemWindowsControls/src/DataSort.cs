@@ -61,6 +61,12 @@ namespace System.Windows.Controls
         private DataGridColumn _dgcSortPropertyPath;
         private DataGridColumn _dgcSortDirection;
 
+        /// <summary>
+        /// Copies of the rules the source held when it was set or last applied; CancelFilters puts
+        /// them back.
+        /// </summary>
+        private IList<System.Windows.Data.SortDescriptor> _sortDescriptorsCopy = new List<System.Windows.Data.SortDescriptor>();
+
         #endregion
 
         #region Events handlers
@@ -206,6 +212,11 @@ namespace System.Windows.Controls
             {
                 // The object passed is not a DataSort object
                 return;
+            }
+
+            if (dataSort.DomainDataSource != null)
+            {
+                dataSort._sortDescriptorsCopy = dataSort.DomainDataSource.SortDescriptors.Select(item => new System.Windows.Data.SortDescriptor((string)item.PropertyPath.Value, item.Direction)).ToList();
             }
         }
 
@@ -708,17 +719,11 @@ namespace System.Windows.Controls
 
         private void OnButtonApplyClick(object sender, RoutedEventArgs e)
         {
-            // Clicks come only from the ButtonBase parts wired in OnApplyTemplate, so the sender
-            // is that button.
-            MessageBox.Show(string.Format("{0} Clicked", (sender as System.Windows.Controls.Primitives.ButtonBase).Name));
-
             this.ApplyFilters();
         }
 
         private void OnButtonCancelClick(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show(string.Format("{0} Clicked", (sender as System.Windows.Controls.Primitives.ButtonBase).Name));
-
             this.CancelFilters();
         }
 
@@ -825,8 +830,8 @@ namespace System.Windows.Controls
 
         private bool ClearSortItem()
         {
-            // Requires a selected row and at least one rule before it empties the list.
-            if (this.DomainDataSource != null && this.DomainDataSource.SortDescriptors != null && this.DomainDataSource.SortDescriptors.Count > 0 && this._dgSort.SelectedItem != null)
+            // Requires at least one rule before it empties the list.
+            if (this.DomainDataSource != null && this.DomainDataSource.SortDescriptors != null && this.DomainDataSource.SortDescriptors.Count > 0)
             {
                 while (this.DomainDataSource.SortDescriptors.Count > 0)
                 {
@@ -843,14 +848,30 @@ namespace System.Windows.Controls
 
         private bool ApplyFilters()
         {
-            this.DomainDataSource.IsEnabled = true;
+            if (this.DomainDataSource != null)
+            {
+                // Copies of the rules are kept for a later Cancel.
+                this._sortDescriptorsCopy = this.DomainDataSource.SortDescriptors.Select(item => new System.Windows.Data.SortDescriptor((string)item.PropertyPath.Value, item.Direction)).ToList();
+                this.DomainDataSource.IsEnabled = true;
+            }
 
             return false;
         }
 
         private bool CancelFilters()
         {
-            this.DomainDataSource.IsEnabled = true;
+            if (this.DomainDataSource != null)
+            {
+                // Puts back, as new copies, the rules the source held when it was set or last
+                // applied.
+                this.ClearSortItem();
+                foreach (System.Windows.Data.SortDescriptor item in this._sortDescriptorsCopy)
+                {
+                    this.DomainDataSource.SortDescriptors.Add(new System.Windows.Data.SortDescriptor((string)item.PropertyPath.Value, item.Direction));
+                }
+
+                this.DomainDataSource.IsEnabled = true;
+            }
 
             return false;
         }

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.IO;
 using System.Linq;
 using System.ServiceModel.DomainServices.Client;
 using System.Windows.Controls;
@@ -46,6 +48,17 @@ namespace SystemWindowsControls.Tests004
             return control;
         }
 
+        /// <summary>What the action writes to standard output, where the stand-in's MessageBox writes.</summary>
+        private static string Printed(Action action)
+        {
+            TextWriter stdout = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            action();
+            Console.SetOut(stdout);
+            return output.ToString();
+        }
+
         [Fact]
         public void ControlsOfferTheEntityFieldsOperatorsAndDirections()
         {
@@ -76,10 +89,17 @@ namespace SystemWindowsControls.Tests004
             Assert.Equal("City", Host.Cell(grid, row, 0));
             Assert.Equal("StartsWith", Host.Cell(grid, row, 1));
 
-            Host.Click(filter, "btnApply");
+            Assert.Empty(Printed(() => Host.Click(filter, "btnApply")));
             Assert.True(source.IsEnabled);
             var applied = Assert.Single(source.FilterDescriptors);
             Assert.Equal(("City", FilterOperator.StartsWith, "Os"), (applied.PropertyPath, applied.Operator, (string)applied.Value));
+
+            Host.Type(grid, row, 2, "Ro");
+            Host.Click(filter, "btnAddFilter");
+            Assert.Empty(Printed(() => Host.Click(filter, "btnCancel")));
+            Assert.True(source.IsEnabled);
+            var kept = (FilterDescriptor)Assert.Single(Host.Rows(grid));
+            Assert.Equal(("City", FilterOperator.StartsWith, "Os"), (kept.PropertyPath, kept.Operator, (string)kept.Value));
         }
 
         [Fact]
@@ -123,8 +143,14 @@ namespace SystemWindowsControls.Tests004
             Host.Pick(grid, row, 1, "Descending");
             Assert.Equal("Age", Host.Cell(grid, row, 0));
             Assert.Equal("Descending", Host.Cell(grid, row, 1));
-            Host.Click(sort, "btnApply");
+            Assert.Empty(Printed(() => Host.Click(sort, "btnApply")));
             Assert.Equal(("Age", SortDirection.Descending), ((string)source.SortDescriptors[0].PropertyPath.Value, source.SortDescriptors[0].Direction));
+
+            Host.Pick(grid, row, 1, "Ascending");
+            Host.Click(sort, "btnAddSort");
+            Assert.Empty(Printed(() => Host.Click(sort, "btnCancel")));
+            var kept = Assert.Single(source.SortDescriptors);
+            Assert.Equal(("Age", SortDirection.Descending), ((string)kept.PropertyPath.Value, kept.Direction));
 
             Host.Click(sort, "btnAddSort");
             Host.Click(sort, "btnAddSort");
@@ -132,12 +158,13 @@ namespace SystemWindowsControls.Tests004
             Host.Click(sort, "btnDeleteSort");
             Assert.Equal(2, Host.Rows(grid).Count);
 
-            grid.SelectedItem = null;
-            Host.Click(sort, "btnClearSort");
-            Assert.Equal(2, source.SortDescriptors.Count);
             grid.SelectedIndex = 0;
             Host.Click(sort, "btnClearSort");
             Assert.Empty(Host.Rows(grid));
+
+            var idle = Placed(new DataSort());
+            Host.Click(idle, "btnApply");
+            Host.Click(idle, "btnCancel");
         }
 
         [Fact]
@@ -152,8 +179,14 @@ namespace SystemWindowsControls.Tests004
             Assert.Equal("Name", row.PropertyPath.Value);
             Host.Pick(grid, row, 0, "City");
             Assert.Equal("City", Host.Cell(grid, row, 0));
-            Host.Click(group, "btnApply");
+            Assert.Empty(Printed(() => Host.Click(group, "btnApply")));
             Assert.Equal("City", source.GroupDescriptors.Single().PropertyPath.Value);
+
+            Host.Pick(grid, row, 0, "Age");
+            Host.Click(group, "btnAddGroup");
+            Assert.Empty(Printed(() => Host.Click(group, "btnCancel")));
+            row = Assert.Single(source.GroupDescriptors);
+            Assert.Equal("City", row.PropertyPath.Value);
 
             Host.Click(group, "btnAddGroup");
             grid.SelectedItem = row;
