@@ -446,7 +446,7 @@ namespace System.Windows.Controls
                                                     CanClearGroupItem);
             deleteRowCmd = new DelegateCommand<object>(DeleteRowGroupItem,
                                                        CanDeleteRowGroupItem);
-            // own field collection, so fields added to it are not shared with other instances
+            // Own field collection, so fields added to it are not shared with other instances
             SetValue(DomainEntityFieldCollectionProperty, new DomainEntityFieldCollection());
         }
 
