@@ -493,7 +493,7 @@ namespace System.Windows.Controls
             }
             if (dataFilterControl.DomainDataSource != null)
             {
-                dataFilterControl._filterDescriptorsCopy = dataFilterControl.DomainDataSource.FilterDescriptors.Select((item) => new FilterDescriptor(item.PropertyPath, item.Operator, item.Value)).ToList();
+                dataFilterControl._filterDescriptorsCopy = (dataFilterControl.DomainDataSource.FilterDescriptors ?? new FilterDescriptorCollection()).Select((item) => new FilterDescriptor(item.PropertyPath, item.Operator, item.Value)).ToList();
             }
         }
 
@@ -793,7 +793,7 @@ namespace System.Windows.Controls
         {
             if (this.DomainDataSource != null)
             {
-                _filterDescriptorsCopy = this.DomainDataSource.FilterDescriptors.Select((item) => new FilterDescriptor(item.PropertyPath, item.Operator, item.Value)).ToList();
+                _filterDescriptorsCopy = (this.DomainDataSource.FilterDescriptors ?? new FilterDescriptorCollection()).Select((item) => new FilterDescriptor(item.PropertyPath, item.Operator, item.Value)).ToList();
                 this.DomainDataSource.IsEnabled = true;
             }
             return (false);

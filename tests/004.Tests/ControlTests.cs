@@ -127,6 +127,15 @@ namespace SystemWindowsControls.Tests004
             Host.Click(idle, "btnAddFilter");
             Assert.Empty(empty.FilterDescriptors);
             Assert.True(empty.IsEnabled);
+
+            var unset = Source();
+            unset.FilterDescriptors = null;
+            var fresh = Placed(new DataFilter { DomainDataSource = unset });
+            Host.Click(fresh, "btnApply");
+            Assert.True(unset.IsEnabled);
+            Host.Click(fresh, "btnAddFilter");
+            Assert.Equal("Name", Assert.Single(unset.FilterDescriptors).PropertyPath);
+            Assert.Single(Host.Rows(Host.Find<DataGrid>(fresh, "dgFilter")));
         }
 
         [Fact]
