@@ -40,8 +40,6 @@ namespace System.Windows.Controls.Data
         {
             // The counts must match and every item must have a matching descriptor in the data
             // source. Differences in order are not detected.
-            bool result = true;
-
             if (dds == null)
                 return false;
 
@@ -72,7 +70,7 @@ namespace System.Windows.Controls.Data
                 }
             }
 
-            return result;
+            return true;
         }
 
         /// <summary>
