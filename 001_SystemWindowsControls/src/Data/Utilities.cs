@@ -554,16 +554,16 @@ namespace System.Windows.Controls.Data
             IList<string> resultList = new List<string>();
 
             var fieldInfoList = typeof(System.ComponentModel.ListSortDirection).GetFields().Where(field => field.IsLiteral);
-            var folcIsNotNullAndWasExecute = false;
+            var sdlcIsNotNullAndWasExecute = false;
             if (sdlc != null)
             {
                 foreach (var r in sdlc)
                 {
                     resultList.Add(r.Localization);
                 }
-                folcIsNotNullAndWasExecute = true;
+                sdlcIsNotNullAndWasExecute = true;
             }
-            if (!folcIsNotNullAndWasExecute)
+            if (!sdlcIsNotNullAndWasExecute)
             {
                 foreach (var fi in fieldInfoList)
                 {
