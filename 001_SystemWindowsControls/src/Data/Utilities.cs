@@ -614,7 +614,7 @@ namespace System.Windows.Controls.Data
         public static ListSortDirection GetSortDescriptorByLocalization(string localization, SortDirectionLocalizationCollection localizationList)
         {
             var result = ListSortDirection.Ascending;
-            var operatorIsDetermined = false;
+            var directionIsDetermined = false;
             if (localizationList != null && localizationList.Count > 0)
             {
                 try
@@ -625,13 +625,13 @@ namespace System.Windows.Controls.Data
                     if (CheckIsSortDirectionDefined(sortDirectionLocalization.Direction))
                     {
                         result = sortDirectionLocalization.Direction;
-                        operatorIsDetermined = true;
+                        directionIsDetermined = true;
                     }
                 }
                 catch
                 { }
             }
-            if (!operatorIsDetermined)
+            if (!directionIsDetermined)
             {
                 result = (ListSortDirection)Enum.Parse(typeof(ListSortDirection), localization, true);
             }
