@@ -263,9 +263,9 @@ namespace System.Windows.Controls
             if (dataFilter == null)
                 return;
 
-            string buttonDeleteFilterTooltip = e.NewValue as string;
-            if ((dataFilter.btnClearFilter != null) && !string.IsNullOrEmpty(buttonDeleteFilterTooltip))
-                ToolTipService.SetToolTip(dataFilter.btnClearFilter, buttonDeleteFilterTooltip);
+            string buttonClearFilterTooltip = e.NewValue as string;
+            if ((dataFilter.btnClearFilter != null) && !string.IsNullOrEmpty(buttonClearFilterTooltip))
+                ToolTipService.SetToolTip(dataFilter.btnClearFilter, buttonClearFilterTooltip);
         }
 
         #endregion
