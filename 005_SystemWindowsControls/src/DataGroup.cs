@@ -236,12 +236,12 @@ namespace System.Windows.Controls
             DataGroup dataGroup = d as DataGroup;
             if (null == dataGroup) return;
 
-            string addTooltip = e.NewValue as string;
+            string content = e.NewValue as string;
             // The string here is used as button content, not as a tooltip. Null or empty values
             // are skipped, just as they are for tooltips.
-            if (dataGroup.btnApply != null && !string.IsNullOrEmpty(addTooltip))
+            if (dataGroup.btnApply != null && !string.IsNullOrEmpty(content))
             {
-                dataGroup.btnApply.Content = addTooltip;
+                dataGroup.btnApply.Content = content;
             }
         }
 
@@ -255,12 +255,12 @@ namespace System.Windows.Controls
             DataGroup dataGroup = d as DataGroup;
             if (null == dataGroup) return;
 
-            string addTooltip = e.NewValue as string;
+            string content = e.NewValue as string;
             // The same rule as for Apply applies here: a null or empty string leaves the Cancel
             // button's current content unchanged.
-            if (dataGroup.btnCancel != null && !string.IsNullOrEmpty(addTooltip))
+            if (dataGroup.btnCancel != null && !string.IsNullOrEmpty(content))
             {
-                dataGroup.btnCancel.Content = addTooltip;
+                dataGroup.btnCancel.Content = content;
             }
         }
 
