@@ -547,7 +547,7 @@ namespace System.Windows.Controls
         private IList<string> GetListOfPropertyPathNames()
         {
             IList<string> list = new List<string>();
-            IDictionary<string, BindingMode> obj = new Dictionary<string, BindingMode>();
+            IDictionary<string, BindingMode> bindingModes = new Dictionary<string, BindingMode>();
 
             if (this.DomainDataSource == null)
             {
@@ -559,14 +559,13 @@ namespace System.Windows.Controls
                 return (null);
             }
 
-            PropertyInfo[] array = this.DomainDataSource.DataView.CurrentItem.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
-            if (array == null)
+            PropertyInfo[] properties = this.DomainDataSource.DataView.CurrentItem.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
+            if (properties == null)
             {
                 return (null);
             }
 
-            PropertyInfo[] array2 = array;
-            foreach (PropertyInfo item in array2)
+            foreach (PropertyInfo item in properties)
             {
                 // Indexers are skipped because a filter path cannot supply index arguments.
                 if (item.GetIndexParameters().Length > 0)
@@ -575,7 +574,7 @@ namespace System.Windows.Controls
                 }
 
                 DisplayAttribute displayAttribute = item.GetCustomAttributes(typeof(DisplayAttribute), inherit: true).Cast<DisplayAttribute>().FirstOrDefault();
-                bool flag = false;
+                bool added = false;
 
                 // A property is left out only when a Display attribute explicitly sets
                 // AutoGenerateField to false; properties with no attribute, or with the flag
@@ -585,17 +584,17 @@ namespace System.Windows.Controls
 
                     if (item.GetSetMethod() != null)
                     {
-                        obj.Add(item.Name, BindingMode.TwoWay);
+                        bindingModes.Add(item.Name, BindingMode.TwoWay);
                     }
                     else
                     {
-                        obj.Add(item.Name, BindingMode.OneWay);
+                        bindingModes.Add(item.Name, BindingMode.OneWay);
                     }
 
-                    flag = true;
+                    added = true;
                 }
 
-                if (flag)
+                if (added)
                 {
                     if (displayAttribute != null)
                     {
@@ -619,8 +618,8 @@ namespace System.Windows.Controls
         private IList<string> GetListOfFilterOperationNames()
         {
             IList<string> list = new List<string>();
-            FieldInfo[] array = typeof(FilterOperator).GetFields();
-            var filterOperationNames = array.Where((field) => field.IsLiteral);
+            FieldInfo[] fields = typeof(FilterOperator).GetFields();
+            var filterOperationNames = fields.Where((field) => field.IsLiteral);
             foreach (FieldInfo item in filterOperationNames)
             {
                 list.Add(item.Name);
