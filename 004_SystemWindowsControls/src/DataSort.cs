@@ -130,8 +130,7 @@ namespace System.Windows.Controls
         }
 
         /// <summary>
-        /// Sets the button Content, not its tooltip; the local names describe tooltips but the
-        /// value is the caption.
+        /// Sets the button Content, not its tooltip.
         /// </summary>
         private static void OnButtonApplyContentPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -143,11 +142,11 @@ namespace System.Windows.Controls
             }
 
             // Gets the new value that was set
-            string newAddFilterTooltip = e.NewValue as string;
+            string newApplyContent = e.NewValue as string;
 
-            if (dataSort._btnApply != null && !string.IsNullOrEmpty(newAddFilterTooltip))
+            if (dataSort._btnApply != null && !string.IsNullOrEmpty(newApplyContent))
             {
-                dataSort._btnApply.Content = newAddFilterTooltip;
+                dataSort._btnApply.Content = newApplyContent;
             }
         }
 
@@ -161,11 +160,11 @@ namespace System.Windows.Controls
             }
 
             // Gets the new value that was set
-            string newCancelFilterTooltip = e.NewValue as string;
+            string newCancelContent = e.NewValue as string;
 
-            if (dataSort._btnCancel != null && !string.IsNullOrEmpty(newCancelFilterTooltip))
+            if (dataSort._btnCancel != null && !string.IsNullOrEmpty(newCancelContent))
             {
-                dataSort._btnCancel.Content = newCancelFilterTooltip;
+                dataSort._btnCancel.Content = newCancelContent;
             }
         }
 
@@ -179,11 +178,11 @@ namespace System.Windows.Controls
             }
 
             // Gets the new value that was set
-            string newApplyFilterTooltip = e.NewValue as string;
+            string newApplyTooltip = e.NewValue as string;
 
-            if (dataSort._btnApply != null && !string.IsNullOrEmpty(newApplyFilterTooltip))
+            if (dataSort._btnApply != null && !string.IsNullOrEmpty(newApplyTooltip))
             {
-                ToolTipService.SetToolTip(dataSort._btnApply, newApplyFilterTooltip);
+                ToolTipService.SetToolTip(dataSort._btnApply, newApplyTooltip);
             }
         }
 
@@ -197,11 +196,11 @@ namespace System.Windows.Controls
             }
 
             // Gets the new value that was set
-            string newCancelFilterTooltip = e.NewValue as string;
+            string newCancelTooltip = e.NewValue as string;
 
-            if (dataSort._btnCancel != null && !string.IsNullOrEmpty(newCancelFilterTooltip))
+            if (dataSort._btnCancel != null && !string.IsNullOrEmpty(newCancelTooltip))
             {
-                ToolTipService.SetToolTip(dataSort._btnCancel, newCancelFilterTooltip);
+                ToolTipService.SetToolTip(dataSort._btnCancel, newCancelTooltip);
             }
         }
 
