@@ -568,7 +568,7 @@ namespace System.Windows.Controls
         private IList<string> GetListOfPropertyPathNames()
         {
             IList<string> result = new List<string>(); 
-            IDictionary<string, BindingMode> parameterDictionary = new Dictionary<string, BindingMode>();
+            IDictionary<string, BindingMode> bindingModes = new Dictionary<string, BindingMode>();
 
             if (DomainDataSource == null)
             {
@@ -615,11 +615,11 @@ namespace System.Windows.Controls
                         // Properties with a public setter are recorded as two-way and get-only
                         // ones as one-way. Dictionary.Add throws if the same property name is
                         // added twice.
-                        parameterDictionary.Add(prop.Name, BindingMode.TwoWay);
+                        bindingModes.Add(prop.Name, BindingMode.TwoWay);
                     }
                     else   
                     {
-                        parameterDictionary.Add(prop.Name, BindingMode.OneWay);
+                        bindingModes.Add(prop.Name, BindingMode.OneWay);
                     }
 
                     added = true;

@@ -606,7 +606,7 @@ namespace System.Windows.Controls
         private IList<string> GetListOfPropertyPathNames()
         {
             IList<string> result = new List<string>();
-            IDictionary<string, System.Windows.Data.BindingMode> dictionaryOfPropertyPathNames = new Dictionary<string, System.Windows.Data.BindingMode>();
+            IDictionary<string, System.Windows.Data.BindingMode> bindingModes = new Dictionary<string, System.Windows.Data.BindingMode>();
 
             if (this.DomainDataSource == null)
             {
@@ -655,12 +655,12 @@ namespace System.Windows.Controls
                         if (item.GetSetMethod() != null)
                         {
                             // Indicates that the property can be edited
-                            dictionaryOfPropertyPathNames.Add(item.Name, System.Windows.Data.BindingMode.TwoWay);
+                            bindingModes.Add(item.Name, System.Windows.Data.BindingMode.TwoWay);
                         }
                         else
                         {
                             // Indicates that the property will be read only
-                            dictionaryOfPropertyPathNames.Add(item.Name, System.Windows.Data.BindingMode.OneWay);
+                            bindingModes.Add(item.Name, System.Windows.Data.BindingMode.OneWay);
                         }
 
                         didAddPropertyPathName = true;
