@@ -593,7 +593,7 @@ namespace System.Windows.Controls
         // Add item to SortDescriptors and perform re-initialization of DataGrid
         private bool AddSortItem()
         {
-            bool flag = false;
+            bool added = false;
 
             // Nothing is added when the data source exposes no property names, so an empty or null
             // list quietly leaves the rules unchanged.
@@ -605,33 +605,33 @@ namespace System.Windows.Controls
                 // Reset the DataGrid's ItemsSource
                 dgSort.ItemsSource = SortDescriptors;
 
-                flag = true;
+                added = true;
             }
 
-            return flag;
+            return added;
         }
 
         // Delete selected item from SortDescriptors
         private bool DeleteSortItem()
         {
-            bool flag = false;
+            bool deleted = false;
 
             // Deletes by the grid's selected index, which assumes the grid rows and the collection
             // share the same order. Throws if the template had no dgSort part.
             if (SortDescriptors != null && SortDescriptors.Count > 0 && dgSort.SelectedIndex >= 0)
             {
                 SortDescriptors.RemoveAt(dgSort.SelectedIndex);
-                flag = true;
+                deleted = true;
             }
 
-            return flag;
+            return deleted;
         }
 
 
         // Clear SortDescriptors
         private bool ClearSortItem()
         {
-            bool flag = false;
+            bool cleared = false;
 
             if (SortDescriptors != null && SortDescriptors.Count > 0)
             {
@@ -643,10 +643,10 @@ namespace System.Windows.Controls
                     SortDescriptors.RemoveAt(0);
                 }
 
-                flag = true;
+                cleared = true;
             }
 
-            return flag;
+            return cleared;
         }
 
         // Apply button click - applies sort descriptor collection filter
