@@ -22,37 +22,37 @@ namespace System.Windows.Controls
         /// <summary>
         /// Identifies the ButtonAddGroupTooltip property.
         /// </summary>
-        public static readonly DependencyProperty ButtonAddGroupTooltipProperty = DependencyProperty.Register("ButtonAddGroupTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata("Add Group", OnButtonAddGroupTooltipPropertyChanged));
+        public static readonly DependencyProperty ButtonAddGroupTooltipProperty = DependencyProperty.Register("ButtonAddGroupTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultButtonAddGroupTooltip, OnButtonAddGroupTooltipPropertyChanged));
 
         /// <summary>
         /// Identifies the ButtonDeleteGroupTooltip property.
         /// </summary>
-        public static readonly DependencyProperty ButtonDeleteGroupTooltipProperty = DependencyProperty.Register("ButtonDeleteGroupTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata("Remove Group", OnButtonDeleteGroupTooltipPropertyChanged));
+        public static readonly DependencyProperty ButtonDeleteGroupTooltipProperty = DependencyProperty.Register("ButtonDeleteGroupTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultButtonDeleteGroupTooltip, OnButtonDeleteGroupTooltipPropertyChanged));
 
         /// <summary>
         /// Identifies the ButtonClearGroupTooltip property.
         /// </summary>
-        public static readonly DependencyProperty ButtonClearGroupTooltipProperty = DependencyProperty.Register("ButtonClearGroupTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata("Clear Group", OnButtonClearGroupTooltipPropertyChanged));
+        public static readonly DependencyProperty ButtonClearGroupTooltipProperty = DependencyProperty.Register("ButtonClearGroupTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultButtonClearGroupTooltip, OnButtonClearGroupTooltipPropertyChanged));
 
         /// <summary>
         /// Identifies the ButtonApplyContent property.
         /// </summary>
-        public static readonly DependencyProperty ButtonApplyContentProperty = DependencyProperty.Register("ButtonApplyContent", typeof(string), typeof(DataGroup), new PropertyMetadata("Apply", OnButtonApplyContentPropertyChanged));
+        public static readonly DependencyProperty ButtonApplyContentProperty = DependencyProperty.Register("ButtonApplyContent", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultButtonApplyContent, OnButtonApplyContentPropertyChanged));
 
         /// <summary>
         /// Identifies the ButtonCancelContent property.
         /// </summary>
-        public static readonly DependencyProperty ButtonCancelContentProperty = DependencyProperty.Register("ButtonCancelContent", typeof(string), typeof(DataGroup), new PropertyMetadata("Cancel", OnButtonCancelContentPropertyChanged));
+        public static readonly DependencyProperty ButtonCancelContentProperty = DependencyProperty.Register("ButtonCancelContent", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultButtonCancelContent, OnButtonCancelContentPropertyChanged));
 
         /// <summary>
         /// Identifies the ButtonApplyTooltip property.
         /// </summary>
-        public static readonly DependencyProperty ButtonApplyTooltipProperty = DependencyProperty.Register("ButtonApplyTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata("Apply filters", OnButtonApplyTooltipPropertyChanged));
+        public static readonly DependencyProperty ButtonApplyTooltipProperty = DependencyProperty.Register("ButtonApplyTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultButtonApplyTooltip, OnButtonApplyTooltipPropertyChanged));
 
         /// <summary>
         /// Identifies the ButtonCancelTooltip property.
         /// </summary>
-        public static readonly DependencyProperty ButtonCancelTooltipProperty = DependencyProperty.Register("ButtonCancelTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata("Cancel filters", OnButtonCancelTooltipPropertyChanged));
+        public static readonly DependencyProperty ButtonCancelTooltipProperty = DependencyProperty.Register("ButtonCancelTooltip", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultButtonCancelTooltip, OnButtonCancelTooltipPropertyChanged));
 
         /// <summary>
         /// Identifies the DomainDataSource property.
@@ -62,7 +62,7 @@ namespace System.Windows.Controls
         /// <summary>
         /// Identifies the GroupPropertyPathHeader property.
         /// </summary>
-        public static readonly DependencyProperty GroupPropertyPathHeaderProperty = DependencyProperty.Register("GroupPropertyPathHeader", typeof(string), typeof(DataGroup), new PropertyMetadata("Field name", OnGroupPropertyPathHeaderPropertyChanged));
+        public static readonly DependencyProperty GroupPropertyPathHeaderProperty = DependencyProperty.Register("GroupPropertyPathHeader", typeof(string), typeof(DataGroup), new PropertyMetadata(DATAGROUP_DefaultDataGridColumnGroupPropertyPath, OnGroupPropertyPathHeaderPropertyChanged));
 
         /// <summary>
         /// The name of the AddGroup Button part
