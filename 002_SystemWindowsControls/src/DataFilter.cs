@@ -306,7 +306,7 @@ namespace System.Windows.Controls
             if ((dataFilterRef.btnApply != null) && (!string.IsNullOrEmpty(NewValue)))
             {
                 // Button_Apply
-                (dataFilterRef.btnApply as ContentControl).Content = NewValue;
+                dataFilterRef.btnApply.Content = NewValue;
             }
         }
 
@@ -359,7 +359,7 @@ namespace System.Windows.Controls
             if ((dataFilterRef.btnCancel != null) && (!string.IsNullOrEmpty(NewValue)))
             {
                 // Button_Cancel
-                (dataFilterRef.btnCancel as ContentControl).Content = NewValue;
+                dataFilterRef.btnCancel.Content = NewValue;
             }
         }
 
@@ -825,7 +825,7 @@ namespace System.Windows.Controls
                 btnApply.Click += new RoutedEventHandler(OnButtonApplyClick);
 
                 // Update value of Content, to object as with Silverlight XAML control
-                (btnApply as ContentControl).Content = this.ButtonApplyContent;
+                btnApply.Content = this.ButtonApplyContent;
 
                 // Update value of ToolTip, to object as with Silverlight XAML control
                 System.Windows.Controls.ToolTipService.SetToolTip(btnApply, this.ButtonApplyTooltip);
@@ -851,7 +851,7 @@ namespace System.Windows.Controls
                 btnCancel.Click += new RoutedEventHandler(OnButtonCancelClick);
 
                 // Update value of Content, to object as with Silverlight XAML control
-                (btnCancel as ContentControl).Content = this.ButtonCancelContent;
+                btnCancel.Content = this.ButtonCancelContent;
 
                 // Update value of ToolTip, to object as with Silverlight XAML control
                 System.Windows.Controls.ToolTipService.SetToolTip(btnCancel, this.ButtonCancelTooltip);
