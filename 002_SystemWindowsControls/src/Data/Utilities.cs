@@ -195,10 +195,7 @@ namespace System.Windows.Controls.Data
 
                 if (addedIt)
                 {
-                    if (chkDA != null)
-                        list.Add(pi.Name);
-                    else
-                        list.Add(pi.Name);
+                    list.Add(pi.Name);
     
                 }
             }
