@@ -21,13 +21,13 @@ namespace System.Windows.Controls
         {
             get
             {
-                DomainEntityField tFilterDataField =
+                DomainEntityField domainEntityField =
                     domainEntityFieldList.FirstOrDefault(r => r.PropertyPath == SortDescriptor.PropertyPath);
 
                 // No matching field gives the property path itself, so an unlisted column still
                 // shows a name.
-                if (tFilterDataField == null) return this.SortDescriptor.PropertyPath;
-                else return tFilterDataField.DisplayName;
+                if (domainEntityField == null) return this.SortDescriptor.PropertyPath;
+                else return domainEntityField.DisplayName;
             }
         }
         public SortDescriptor SortDescriptor { get; set; }
