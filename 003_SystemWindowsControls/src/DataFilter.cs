@@ -1273,14 +1273,14 @@ namespace System.Windows.Controls
         private void OnFilterPropertyPathComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Set Combobox and SelectedItem of combobox
-            DomainEntityField cb = ((ComboBox)sender).SelectedItem as DomainEntityField;
+            DomainEntityField selectedField = ((ComboBox)sender).SelectedItem as DomainEntityField;
             DataGridFilterItem dgSelectedItem = dgFilter.SelectedItem as DataGridFilterItem;
             // The grid's selected item must be a DataGridFilterItem and the combo box must have a
             // DomainEntityField selected; otherwise nothing is changed.
-            if ((dgFilter.SelectedItem == null) || (cb == null) || (dgSelectedItem == null)) return;
+            if ((dgFilter.SelectedItem == null) || (selectedField == null) || (dgSelectedItem == null)) return;
             
             // update the filter PropertyPath value
-            dgSelectedItem.FilterDescriptor.PropertyPath = cb.PropertyPath;
+            dgSelectedItem.FilterDescriptor.PropertyPath = selectedField.PropertyPath;
 
             // Get the operators available for the field type
             var filterOperatorList = FilterOperatorWithEntityFieldTypes.GetFilterOperatorListByFieldType(dgSelectedItem.FieldType);
@@ -1304,16 +1304,16 @@ namespace System.Windows.Controls
         private void OnFilterOperationComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Set Combobox and SelectedItem of combobox
-            var cb = ((ComboBox)sender).SelectedItem as string;
+            var selectedOperation = ((ComboBox)sender).SelectedItem as string;
 
             // if any one of those are empty, exit.
-            if ((dataGridFilterItems == null) || (dataGridFilterItems.Count == 0) || (dgFilter.SelectedItem == null) || (cb == null)) return;
+            if ((dataGridFilterItems == null) || (dataGridFilterItems.Count == 0) || (dgFilter.SelectedItem == null) || (selectedOperation == null)) return;
 
             // SelectedItem of the grid
             var dgSelectedItem = (dgFilter.SelectedItem as DataGridFilterItem);
 
             // update the filter operator
-            dgSelectedItem.FilterDescriptor.Operator = Data.Utilities.GetFilterOperatorByLocalization(cb, FilterOperatorLocalizationCollection);
+            dgSelectedItem.FilterDescriptor.Operator = Data.Utilities.GetFilterOperatorByLocalization(selectedOperation, FilterOperatorLocalizationCollection);
             RefreshCommands();
         }
 
