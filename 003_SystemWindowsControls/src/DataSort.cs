@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -1031,9 +1030,9 @@ namespace System.Windows.Controls
 
 			// Several selected rows are first copied into a separate list, because removing rows
 			// can change SelectedItems while it is being enumerated.
-			if (((IList)dgSort.SelectedItems).Count > 1) {
+			if (dgSort.SelectedItems.Count > 1) {
 				List<object> listToDel = new List<object>();
-				foreach (object a in (IEnumerable)dgSort.SelectedItems)
+				foreach (object a in dgSort.SelectedItems)
 					listToDel.Add(a);
 
 				foreach (object o in listToDel) {
@@ -1059,7 +1058,7 @@ namespace System.Windows.Controls
 
 			// The per-row delete command acts only when exactly one row is selected. Multi-row
 			// deletion goes through the Delete button's command.
-			if (((IList)dgSort.SelectedItems).Count != 1)
+			if (dgSort.SelectedItems.Count != 1)
 				return;
 
 			dataGridSortItems.Remove((DataGridSortItem)dgSort.SelectedItem);
@@ -1069,7 +1068,7 @@ namespace System.Windows.Controls
 
 		private bool CanDeleteRowSortItem(object param) 
 		{
-			return dataGridSortItems != null && dataGridSortItems.Count > 0 && dgSort != null && dgSort.SelectedItem != null && ((IList)dgSort.SelectedItems).Count == 1;
+			return dataGridSortItems != null && dataGridSortItems.Count > 0 && dgSort != null && dgSort.SelectedItem != null && dgSort.SelectedItems.Count == 1;
 		}
 
 		private void ClearSortItem(object param = null) 
