@@ -984,9 +984,9 @@ namespace System.Windows.Controls
 				return;
 			}
 
-			DataGridSortItem	entity = dgSort.SelectedItem as DataGridSortItem;
+			DataGridSortItem	sortItem = dgSort.SelectedItem as DataGridSortItem;
 
-			entity.SortDescriptor.PropertyPath = selected.PropertyPath;
+			sortItem.SortDescriptor.PropertyPath = selected.PropertyPath;
 
 			RefreshCommands();
 		}
@@ -999,9 +999,9 @@ namespace System.Windows.Controls
 				return;
 			}
 
-			DataGridSortItem	entity = dgSort.SelectedItem as DataGridSortItem;
+			DataGridSortItem	sortItem = dgSort.SelectedItem as DataGridSortItem;
 
-			entity.SortDescriptor.Direction = Utilities.GetSortDescriptorByLocalization(selected, SortDirectionLocalizationCollection);
+			sortItem.SortDescriptor.Direction = Utilities.GetSortDescriptorByLocalization(selected, SortDirectionLocalizationCollection);
 
 			RefreshCommands();
 		}
