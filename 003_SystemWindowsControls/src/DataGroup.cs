@@ -318,8 +318,7 @@ namespace System.Windows.Controls
             {
                 DomainDataSource ddsOld = e.OldValue as DomainDataSource;
                 if (ddsOld != null)
-                    ((DependencyObjectCollection<GroupDescriptor>)ddsOld.GroupDescriptors)
-                    .CollectionChanged -= dg.GroupDescriptorsChanged;
+                    ddsOld.GroupDescriptors.CollectionChanged -= dg.GroupDescriptorsChanged;
             }
 
             // The rows are rebuilt from the new source (or cleared against a null one) before
@@ -327,8 +326,7 @@ namespace System.Windows.Controls
             dg.RefreshListOfDomainEntityFields();
             dg.RefreshGroupItems();
             if (dg.DomainDataSource!=null)
-                ((DependencyObjectCollection<GroupDescriptor>)dg.DomainDataSource.GroupDescriptors)
-                .CollectionChanged += dg.GroupDescriptorsChanged;
+                dg.DomainDataSource.GroupDescriptors.CollectionChanged += dg.GroupDescriptorsChanged;
         }
         void RefreshGroupItems()
         {
