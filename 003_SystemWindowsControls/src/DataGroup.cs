@@ -608,7 +608,7 @@ namespace System.Windows.Controls
         {
             FrameworkElement ed;
             string colName;
-            bool cont;
+            bool handled;
             ComboBox cmbBox;
             DataGridGroupItem dgSelectedItem;
 
@@ -623,7 +623,7 @@ namespace System.Windows.Controls
                 return;
             }
             // column name matching switch
-            cont = false;
+            handled = false;
             switch (colName)
             {
                 case DATAGROUP_elementDataGridColumnGroupPropertyPath:
@@ -653,11 +653,11 @@ namespace System.Windows.Controls
                         cmbBox.SelectedItem = ListOfDomainEntityFields.FirstOrDefault(r => (r.PropertyPath == dgSelectedItem.GroupDescriptor.PropertyPath));
                     }
                     cmbBox.SelectionChanged += OnGroupPropertyPathComboBoxSelectionChanged;
-                    cont = true;
+                    handled = true;
                     break;
             }
 
-            if (!cont)
+            if (!handled)
             {
                 if (ed is TextBox)
                 {
